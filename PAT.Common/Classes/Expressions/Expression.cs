@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 
 namespace PAT.Common.Classes.Expressions.ExpressionClass
@@ -16,5 +17,33 @@ namespace PAT.Common.Classes.Expressions.ExpressionClass
     /// <summary>The value of an evaluated expression.</summary>
     public abstract class ExpressionValue : Expression
     {
+    }
+
+    public class BoolConstant : ExpressionValue
+    {
+        public bool Value;
+
+        public BoolConstant(bool value)
+        {
+            Value = value;
+        }
+    }
+
+    public class IntConstant : ExpressionValue
+    {
+        public int Value;
+
+        public IntConstant(int value)
+        {
+            Value = value;
+        }
+    }
+
+    /// <summary>A fault of the model found while it runs.</summary>
+    public class RuntimeException : Exception
+    {
+        public RuntimeException(string message) : base(message)
+        {
+        }
     }
 }

@@ -5,6 +5,11 @@ namespace PAT.Common.Classes.Expressions.ExpressionClass
     {
         public string ID;
 
+        public Valuation GetVariableClone()
+        {
+            return (Valuation)MemberwiseClone();
+        }
+
         public virtual bool IsEmpty()
         {
             return true;

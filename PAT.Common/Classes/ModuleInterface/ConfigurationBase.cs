@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using PAT.Common.Classes.Expressions;
 using PAT.Common.Classes.Expressions.ExpressionClass;
 
 namespace PAT.Common.Classes.ModuleInterface
@@ -18,5 +19,11 @@ namespace PAT.Common.Classes.ModuleInterface
         public abstract string GetID();
 
         public abstract IEnumerable<ConfigurationBase> MakeOneMove();
+
+        /// <summary>Whether the condition holds in this configuration's valuation.</summary>
+        public bool ImplyCondition(Expression condition)
+        {
+            return ((BoolConstant)EvaluatorDenotational.Evaluate(condition, GlobalEnv.GetVariableClone())).Value;
+        }
     }
 }

@@ -820,26 +820,26 @@ namespace PAT.TA.Assertions
         public List<ClockConstraint> NegateClockConstraint(ClockConstraint c)
         {
             List<ClockConstraint> temp = new List<ClockConstraint>();
-            if (c.Operator == PAT.Common.Classes.DataStructure.TimerOperationType.G)
+            if (c.Operator == PAT.Common.Classes.DataStructure.TimerOperationType.GreaterThan)
             {
-                temp.Add(new ClockConstraint(c.ClockExpression, c.ClockID, PAT.Common.Classes.DataStructure.TimerOperationType.L, c.IntValue, c.DetID));
+                temp.Add(new ClockConstraint(c.ClockExpression, c.ClockID, PAT.Common.Classes.DataStructure.TimerOperationType.LessThanOrEqualTo, c.IntValue, c.DetID));
             }
-            else if (c.Operator == PAT.Common.Classes.DataStructure.TimerOperationType.GE)
+            else if (c.Operator == PAT.Common.Classes.DataStructure.TimerOperationType.GreaterThanOrEqualTo)
             {
-                temp.Add(new ClockConstraint(c.ClockExpression, c.ClockID, PAT.Common.Classes.DataStructure.TimerOperationType.LE, c.IntValue, c.DetID));
+                temp.Add(new ClockConstraint(c.ClockExpression, c.ClockID, PAT.Common.Classes.DataStructure.TimerOperationType.LessThan, c.IntValue, c.DetID));
             }
-            else if (c.Operator == PAT.Common.Classes.DataStructure.TimerOperationType.LE)
+            else if (c.Operator == PAT.Common.Classes.DataStructure.TimerOperationType.LessThanOrEqualTo)
             {
-                temp.Add(new ClockConstraint(c.ClockExpression, c.ClockID, PAT.Common.Classes.DataStructure.TimerOperationType.GE, c.IntValue, c.DetID));
+                temp.Add(new ClockConstraint(c.ClockExpression, c.ClockID, PAT.Common.Classes.DataStructure.TimerOperationType.GreaterThan, c.IntValue, c.DetID));
             }
-            else if (c.Operator == PAT.Common.Classes.DataStructure.TimerOperationType.L)
+            else if (c.Operator == PAT.Common.Classes.DataStructure.TimerOperationType.LessThan)
             {
-                temp.Add(new ClockConstraint(c.ClockExpression, c.ClockID, PAT.Common.Classes.DataStructure.TimerOperationType.G, c.IntValue, c.DetID));
+                temp.Add(new ClockConstraint(c.ClockExpression, c.ClockID, PAT.Common.Classes.DataStructure.TimerOperationType.GreaterThanOrEqualTo, c.IntValue, c.DetID));
             }
             else
             {
-                temp.Add(new ClockConstraint(c.ClockExpression, c.ClockID, PAT.Common.Classes.DataStructure.TimerOperationType.L, c.IntValue, c.DetID));
-                temp.Add(new ClockConstraint(c.ClockExpression, c.ClockID, PAT.Common.Classes.DataStructure.TimerOperationType.LE, c.IntValue, c.DetID));
+                temp.Add(new ClockConstraint(c.ClockExpression, c.ClockID, PAT.Common.Classes.DataStructure.TimerOperationType.LessThan, c.IntValue, c.DetID));
+                temp.Add(new ClockConstraint(c.ClockExpression, c.ClockID, PAT.Common.Classes.DataStructure.TimerOperationType.GreaterThan, c.IntValue, c.DetID));
             }
             return temp;
         }

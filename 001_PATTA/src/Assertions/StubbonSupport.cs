@@ -539,19 +539,19 @@ namespace PAT.TA.Assertions
                                 // recorded.
                                 switch (cc.Operator)
                                 {
-                                    case TimerOperationType.G:
+                                    case TimerOperationType.GreaterThan:
                                         Lclock[evt].Add(cid);
                                         clockL[cid].Add(evt);
                                         break;
-                                    case TimerOperationType.GEq:
+                                    case TimerOperationType.GreaterThanOrEqualTo:
                                         Lclock[evt].Add(cid);
                                         clockL[cid].Add(evt);
                                         break;
-                                    case TimerOperationType.L:
+                                    case TimerOperationType.LessThan:
                                         Uclock[evt].Add(cid);
                                         clockU[cid].Add(evt);
                                         break;
-                                    case TimerOperationType.LEq:
+                                    case TimerOperationType.LessThanOrEqualTo:
                                         Uclock[evt].Add(cid);
                                         clockU[cid].Add(evt);
                                         break;

@@ -828,32 +828,32 @@ namespace PAT.TA.Assertions
         public List<ClockConstraint> NegateClockConstraint(ClockConstraint c)
         {
             List<ClockConstraint> list = new List<ClockConstraint>();
-            if (c.Operator == TimerOperationType.LessOrEqual)
+            if (c.Operator == TimerOperationType.LessThanOrEqualTo)
             {
-                list.Add(new ClockConstraint(c.ClockExpression, c.ClockID, TimerOperationType.Greater, c.IntValue, c.DetID));
+                list.Add(new ClockConstraint(c.ClockExpression, c.ClockID, TimerOperationType.GreaterThan, c.IntValue, c.DetID));
             }
             else
             {
-                if (c.Operator == TimerOperationType.GreaterOrEqual)
+                if (c.Operator == TimerOperationType.GreaterThanOrEqualTo)
                 {
-                    list.Add(new ClockConstraint(c.ClockExpression, c.ClockID, TimerOperationType.Less, c.IntValue, c.DetID));
+                    list.Add(new ClockConstraint(c.ClockExpression, c.ClockID, TimerOperationType.LessThan, c.IntValue, c.DetID));
                 }
                 else
                 {
-                    if (c.Operator == TimerOperationType.Less)
+                    if (c.Operator == TimerOperationType.LessThan)
                     {
-                        list.Add(new ClockConstraint(c.ClockExpression, c.ClockID, TimerOperationType.GreaterOrEqual, c.IntValue, c.DetID));
+                        list.Add(new ClockConstraint(c.ClockExpression, c.ClockID, TimerOperationType.GreaterThanOrEqualTo, c.IntValue, c.DetID));
                     }
                     else
                     {
-                        if (c.Operator == TimerOperationType.Greater)
+                        if (c.Operator == TimerOperationType.GreaterThan)
                         {
-                            list.Add(new ClockConstraint(c.ClockExpression, c.ClockID, TimerOperationType.LessOrEqual, c.IntValue, c.DetID));
+                            list.Add(new ClockConstraint(c.ClockExpression, c.ClockID, TimerOperationType.LessThanOrEqualTo, c.IntValue, c.DetID));
                         }
                         else
                         {
-                            list.Add(new ClockConstraint(c.ClockExpression, c.ClockID, TimerOperationType.Greater, c.IntValue, c.DetID));
-                            list.Add(new ClockConstraint(c.ClockExpression, c.ClockID, TimerOperationType.Less, c.IntValue, c.DetID));
+                            list.Add(new ClockConstraint(c.ClockExpression, c.ClockID, TimerOperationType.GreaterThan, c.IntValue, c.DetID));
+                            list.Add(new ClockConstraint(c.ClockExpression, c.ClockID, TimerOperationType.LessThan, c.IntValue, c.DetID));
                         }
                     }
                 }

@@ -295,7 +295,7 @@ namespace PAT.TA.LTS
         }
 
 
-        public void SyncOutput(Transition transition, int index, Valuation currentGlobleEnv, Valuation newGlobleEnv, NewDBM newDBM, List<TAConfigurationGZG> commitedStep, List<TAConfigurationGZG> toReturn)
+        public void SyncOutput(Transition transition, int index, Valuation currentGlobleEnv, Valuation newGlobleEnv, NewDBM outputDBM, List<TAConfigurationGZG> commitedStep, List<TAConfigurationGZG> toReturn)
         {
 
             // The output at index is paired with every matching input in every other process. A
@@ -478,7 +478,7 @@ namespace PAT.TA.LTS
                     {
                         foreach (ClockConstraint c in t.ClockGuardCondition)
                         {
-                            if (!ClocksReset.Contains(c.ClockID) && (c.Operator == TimerOperationType.GREATER || c.Operator == TimerOperationType.SMALLERTHAN || c.Operator == TimerOperationType.EQUAL))
+                            if (!ClocksReset.Contains(c.ClockID) && (c.Operator == TimerOperationType.GreaterThan || c.Operator == TimerOperationType.GreaterThanOrEqualTo || c.Operator == TimerOperationType.LessThan || c.Operator == TimerOperationType.LessThanOrEqualTo || c.Operator == TimerOperationType.Equals))
                             {
                                 ContainsNotReseetClocks = true;
                                 break;
@@ -518,7 +518,7 @@ namespace PAT.TA.LTS
                             foreach (ClockConstraint c in t.ClockGuardCondition)
                             {
                                 int constraintValue = c.IntValue;
-                                if (constraintValue == 0 && (c.Operator == TimerOperationType.EQUAL || c.Operator == TimerOperationType.SMALLERTHAN))
+                                if (constraintValue == 0 && (c.Operator == TimerOperationType.Equals || c.Operator == TimerOperationType.LessThanOrEqualTo))
                                     clocksForEqually0.Add(c.ClockID);
                             }
 
@@ -722,7 +722,7 @@ namespace PAT.TA.LTS
                     {
                         foreach (ClockConstraint c in t.ClockGuardCondition)
                         {
-                            if (!ClocksReset.Contains(c.ClockID) && (c.Operator == TimerOperationType.GREATER || c.Operator == TimerOperationType.SMALLERTHAN || c.Operator == TimerOperationType.EQUAL))
+                            if (!ClocksReset.Contains(c.ClockID) && (c.Operator == TimerOperationType.GreaterThan || c.Operator == TimerOperationType.GreaterThanOrEqualTo || c.Operator == TimerOperationType.LessThan || c.Operator == TimerOperationType.LessThanOrEqualTo || c.Operator == TimerOperationType.Equals))
                             {
                                 ContainsNotReseetClocks = true;
                                 break;
@@ -762,7 +762,7 @@ namespace PAT.TA.LTS
                             foreach (ClockConstraint c in t.ClockGuardCondition)
                             {
                                 int constraintValue = c.IntValue;
-                                if (constraintValue == 0 && (c.Operator == TimerOperationType.EQUAL || c.Operator == TimerOperationType.SMALLERTHAN))
+                                if (constraintValue == 0 && (c.Operator == TimerOperationType.Equals || c.Operator == TimerOperationType.LessThanOrEqualTo))
                                     clocksForEqually0.Add(c.ClockID);
                             }
 
@@ -926,7 +926,7 @@ namespace PAT.TA.LTS
                     {
                         foreach (ClockConstraint c in t.ClockGuardCondition)
                         {
-                            if (!ClocksReset.Contains(c.ClockID) && (c.Operator == TimerOperationType.GREATER || c.Operator == TimerOperationType.SMALLERTHAN || c.Operator == TimerOperationType.EQUAL))
+                            if (!ClocksReset.Contains(c.ClockID) && (c.Operator == TimerOperationType.GreaterThan || c.Operator == TimerOperationType.GreaterThanOrEqualTo || c.Operator == TimerOperationType.LessThan || c.Operator == TimerOperationType.LessThanOrEqualTo || c.Operator == TimerOperationType.Equals))
                             {
                                 ContainsNotReseetClocks = true;
                                 break;
@@ -1121,7 +1121,7 @@ namespace PAT.TA.LTS
                     {
                         foreach (ClockConstraint c in t.ClockGuardCondition)
                         {
-                            if (!ClocksReset.Contains(c.ClockID) && (c.Operator == TimerOperationType.GREATER || c.Operator == TimerOperationType.SMALLERTHAN || c.Operator == TimerOperationType.EQUAL))
+                            if (!ClocksReset.Contains(c.ClockID) && (c.Operator == TimerOperationType.GreaterThan || c.Operator == TimerOperationType.GreaterThanOrEqualTo || c.Operator == TimerOperationType.LessThan || c.Operator == TimerOperationType.LessThanOrEqualTo || c.Operator == TimerOperationType.Equals))
                             {
                                 ContainsNotReseetClocks = true;
                                 break;

@@ -12,11 +12,36 @@ namespace PAT.Common.Classes.Expressions.ExpressionClass
         {
             return new List<string>();
         }
+
+        /// <summary>The variables of the given parts, each once.</summary>
+        protected static List<string> VarsOf(params Expression[] parts)
+        {
+            List<string> vars = new List<string>();
+            foreach (Expression part in parts)
+            {
+                if (part == null)
+                {
+                    continue;
+                }
+                foreach (string var in part.GetVars())
+                {
+                    if (!vars.Contains(var))
+                    {
+                        vars.Add(var);
+                    }
+                }
+            }
+            return vars;
+        }
     }
 
-    /// <summary>The value of an evaluated expression.</summary>
+    /// <summary>The value of an evaluated expression. Values are never changed once made.</summary>
     public abstract class ExpressionValue : Expression
     {
+        public override string ToString()
+        {
+            return ExpressionID;
+        }
     }
 
     public class BoolConstant : ExpressionValue
@@ -26,6 +51,7 @@ namespace PAT.Common.Classes.Expressions.ExpressionClass
         public BoolConstant(bool value)
         {
             Value = value;
+            ExpressionID = value ? "true" : "false";
         }
     }
 
@@ -36,6 +62,19 @@ namespace PAT.Common.Classes.Expressions.ExpressionClass
         public IntConstant(int value)
         {
             Value = value;
+            ExpressionID = value.ToString();
+        }
+    }
+
+    /// <summary>The value of an array variable, e.g. "[0,2,1]" for <c>var queue[3]</c>.</summary>
+    public class RecordValue : ExpressionValue
+    {
+        public ExpressionValue[] Associations;
+
+        public RecordValue(ExpressionValue[] associations)
+        {
+            Associations = associations;
+            ExpressionID = "[" + string.Join(",", (object[])associations) + "]";
         }
     }
 

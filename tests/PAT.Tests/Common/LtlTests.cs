@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using PAT.Common.Classes.ModuleInterface;
@@ -96,6 +97,10 @@ namespace PAT.Tests
             Check("X ch.1 && !(a[1] || false)", "0-b->1 1-ch.1->2", "0-a[1]->1 1-ch.1->2", "0-b->1 1-ch.2->2");
             Check("b R a", "0-a->0", "0-a->1 1-b->1");
             Check("true -> [](a[1] -> X(!a[1]))", "0-a[1]->1 1-b->0", "0-a[1]->0 0-b->0");
+            foreach (string bad in new[] { "a U", "(a", "a b", "a & b", "U a" })
+            {
+                Assert.Throws<FormatException>(() => new Ltl(bad));
+            }
         }
     }
 }

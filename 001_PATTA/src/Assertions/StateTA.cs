@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using PAT.TA.LTS;
-using PAT.Common.Classes.CommonVisitor;
 
 namespace PAT.TA.Assertions
 {

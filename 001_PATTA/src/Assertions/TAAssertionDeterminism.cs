@@ -450,7 +450,7 @@ namespace PAT.TA.Assertions
                 // The count is the number of distinct determinised states. The verdict is always
                 // TRUE.
                 VerificationOutput.NoOfStates = distinctStates.Count;
-                VerificationOutput.VerificationResult = VerificationResultType.TRUE;
+                VerificationOutput.VerificationResult = VerificationResultType.VALID;
 
         }
 

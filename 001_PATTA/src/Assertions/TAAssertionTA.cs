@@ -5,13 +5,13 @@ using System.Text;
 using PAT.Common.Classes.Expressions.ExpressionClass;
 using PAT.Common.Classes.ModuleInterface;
 using PAT.Common.Classes.DataStructure;
-using PAT.Common.Classes.SemanticModel;
 
 using System.Windows.Forms;
 
 using System.IO;
 using PAT.TA.LTS;
 using System.Diagnostics;
+using Trace = PAT.TA.LTS.Trace;
 using PAT.TA.Assertions.EvolutionaryAbstraction;
 
 
@@ -102,11 +102,11 @@ namespace PAT.TA.Assertions
         {
             StringBuilder sb = new StringBuilder();
             sb.AppendLine("********Verification Result********");
-            if (this.VerificationOutput.VerificationResult == VerificationResultType.Valid)
+            if (this.VerificationOutput.VerificationResult == VerificationResultType.VALID)
             {
                 sb.AppendLine("The Assertion (" + this.ToString() + ") is VALID.");
             }
-            else if (this.VerificationOutput.VerificationResult == VerificationResultType.Unknown)
+            else if (this.VerificationOutput.VerificationResult == VerificationResultType.UNKNOWN)
             {
                 sb.AppendLine("The Assertion (" + this.ToString() + ") is NEITHER PROVED NOR DISPROVED.");
             }
@@ -625,7 +625,7 @@ namespace PAT.TA.Assertions
 
                 if (!result.Key)
                 {
-                    this.VerificationOutput.VerificationResult = VerificationResultType.Valid;
+                    this.VerificationOutput.VerificationResult = VerificationResultType.VALID;
                     this.VerificationOutput.NoOfStates = TotalStateNumber;
                     this.VerificationOutput.Transitions = TotalTransitionNumber;
                     return;
@@ -717,7 +717,7 @@ namespace PAT.TA.Assertions
                 }
             } while (!repeat);        
 
-            this.VerificationOutput.VerificationResult = VerificationResultType.Invalid;
+            this.VerificationOutput.VerificationResult = VerificationResultType.INVALID;
             this.VerificationOutput.CounterExampleTrace = new List<ConfigurationBase>();
             foreach (Trace trace in result.Value)
             {
@@ -746,7 +746,7 @@ namespace PAT.TA.Assertions
 
             if (result.Key)
             {
-                this.VerificationOutput.VerificationResult = VerificationResultType.Invalid;
+                this.VerificationOutput.VerificationResult = VerificationResultType.INVALID;
                 this.VerificationOutput.CounterExampleTrace = new List<ConfigurationBase>();
                 foreach (Trace trace in result.Value)
                 {
@@ -759,7 +759,7 @@ namespace PAT.TA.Assertions
             }
             else
             {
-                this.VerificationOutput.VerificationResult = VerificationResultType.Valid;
+                this.VerificationOutput.VerificationResult = VerificationResultType.VALID;
                 this.VerificationOutput.NoOfStates = concreteModel.stateNumber;
                 this.VerificationOutput.Transitions = concreteModel.transitionNumber;
             }
@@ -1010,7 +1010,7 @@ namespace PAT.TA.Assertions
                 result = concreteModel.reachError();
                 if (!result.Key)
                 {
-                    this.VerificationOutput.VerificationResult = VerificationResultType.Valid;
+                    this.VerificationOutput.VerificationResult = VerificationResultType.VALID;
                     this.VerificationOutput.NoOfStates = TotalStateNumber;
                     this.VerificationOutput.Transitions = TotalTransitionNumber;
                     return;
@@ -1050,7 +1050,7 @@ namespace PAT.TA.Assertions
                 }
             } while (!repeat);
 
-            this.VerificationOutput.VerificationResult = VerificationResultType.Invalid;
+            this.VerificationOutput.VerificationResult = VerificationResultType.INVALID;
             this.VerificationOutput.CounterExampleTrace = new List<ConfigurationBase>();
 
             foreach (Trace trace in result.Value)
@@ -1106,7 +1106,7 @@ namespace PAT.TA.Assertions
                 result = concreteModel.reachError();
                 if (!result.Key)
                 {
-                    this.VerificationOutput.VerificationResult = VerificationResultType.Valid;
+                    this.VerificationOutput.VerificationResult = VerificationResultType.VALID;
                     this.VerificationOutput.NoOfStates = TotalStateNumber;
                     this.VerificationOutput.Transitions = TotalTransitionNumber;
                     return;
@@ -1142,7 +1142,7 @@ namespace PAT.TA.Assertions
                 }
             } while (!repeat);
 
-            this.VerificationOutput.VerificationResult = VerificationResultType.Invalid;
+            this.VerificationOutput.VerificationResult = VerificationResultType.INVALID;
             this.VerificationOutput.CounterExampleTrace = new List<ConfigurationBase>();
             foreach (Trace trace in result.Value)
             {
@@ -1205,7 +1205,7 @@ namespace PAT.TA.Assertions
                 result = concreteModel.reachError();
                 if (!result.Key)
                 {
-                    this.VerificationOutput.VerificationResult = VerificationResultType.Valid;
+                    this.VerificationOutput.VerificationResult = VerificationResultType.VALID;
                     this.VerificationOutput.NoOfStates = TotalStateNumber;
                     this.VerificationOutput.Transitions = TotalTransitionNumber;
                     return;
@@ -1216,7 +1216,7 @@ namespace PAT.TA.Assertions
             }
             while (concreteCounterexample.Count < projectedCounterexample.Count);
 
-            this.VerificationOutput.VerificationResult = VerificationResultType.Invalid;
+            this.VerificationOutput.VerificationResult = VerificationResultType.INVALID;
             this.VerificationOutput.CounterExampleTrace = new List<ConfigurationBase>();
             foreach (Trace trace in result.Value)
             {

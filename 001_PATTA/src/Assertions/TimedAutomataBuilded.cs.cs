@@ -3,10 +3,6 @@ using System.Collections.Generic;
 using PAT.TA.LTS;
 using PAT.Common.Classes.Expressions.ExpressionClass;
 using PAT.Common.Classes.ModuleInterface;
-using PAT.Common.Classes.SemanticModel;
-using PAT.Common.Classes.Expressions.ExpressionVisitor;
-using PAT.Common.Classes.CommonVisitor;
-using PAT.Common.Classes.Ltl;
 
 namespace PAT.TA.Assertions
 {

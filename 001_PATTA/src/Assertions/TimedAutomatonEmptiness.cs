@@ -17,8 +17,8 @@ namespace PAT.TA.Assertions
         public Stack<SCCInfo> Roots = new Stack<SCCInfo>();
         public Stack<GZGConfiguration> Active = new Stack<GZGConfiguration>();
         public Stack<GZGConfiguration> Todo = new Stack<GZGConfiguration>();
-        public StringHashTable TodoInString = new StringHashTable(Ultility.MC_INITIAL_SIZE);
-        public StringDictionary<StateInfo> stateInfos = new StringDictionary<StateInfo>(Ultility.MC_INITIAL_SIZE);
+        public StringHashTable TodoInString = new StringHashTable(PAT.Common.Classes.Ultility.Ultility.MC_INITIAL_SIZE);
+        public StringDictionary<StateInfo> stateInfos = new StringDictionary<StateInfo>(PAT.Common.Classes.Ultility.Ultility.MC_INITIAL_SIZE);
         private bool isEmpty = true;
         private StringDictionary<int> stateIndex = new StringDictionary<int>();
         public TimedAutomatonEmptiness(TAAssertionLTL assertion)
@@ -39,7 +39,7 @@ namespace PAT.TA.Assertions
             CheckSCC(new GZGConfiguration(initModel,initLTL, bounds), new HashSet<short>(), new HashSet<short>(), new HashSet<short>());
             if (isEmpty)
             {
-                assertion.VerificationOutput.VerificationResult = VerificationResultType.True;
+                assertion.VerificationOutput.VerificationResult = VerificationResultType.VALID;
                 assertion.VerificationOutput.NoOfStates = count;
             }
         }
@@ -98,7 +98,7 @@ namespace PAT.TA.Assertions
 			            if(!stillEmpty){
 			                Console.WriteLine("Not Empty!");
 			                isEmpty = stillEmpty;
-			                assertion.VerificationOutput.VerificationResult = VerificationResultType.False;
+			                assertion.VerificationOutput.VerificationResult = VerificationResultType.INVALID;
 			                assertion.VerificationOutput.NoOfStates = count;
 			            }
 			        }

@@ -33,7 +33,7 @@ namespace PAT.TA.Assertions
 
         public void BFSVerification(DBMInfo dbmInfo)
         {
-            StringDictionary<List<NewDBM>> PASSED = new StringDictionary<List<NewDBM>>(Ultility.MC_INITIAL_SIZE);
+            StringDictionary<List<NewDBM>> PASSED = new StringDictionary<List<NewDBM>>(PAT.Common.Classes.Ultility.Ultility.MC_INITIAL_SIZE);
             int count = 0;
 
             Expression ExpStateCondition = assertion.ReachableStateCondition;
@@ -147,7 +147,7 @@ namespace PAT.TA.Assertions
 
         public void DFSVerification(DBMInfo dbmInfo)
         {
-            StringDictionary<List<NewDBM>> PASSED = new StringDictionary<List<NewDBM>>(Ultility.MC_INITIAL_SIZE);
+            StringDictionary<List<NewDBM>> PASSED = new StringDictionary<List<NewDBM>>(PAT.Common.Classes.Ultility.Ultility.MC_INITIAL_SIZE);
             int count = 0;
 
             Expression ExpStateCondition = assertion.ReachableStateCondition;

@@ -1204,7 +1204,7 @@ namespace PAT.TA.LTS
 
                                 // Selects, HasLocalVar and the source and target locations are
                                 // taken from the sending transition only.
-                                movedMainConfig.performedTransition = new Transition(tempEvent, transition.Selects, tempCase, tempGuards, tempProgram, transition.HasLocalVar, transition.FromState, transition.ToState, tempResetClocks);
+                                movedMainConfig.performedTransition = new Transition(tempEvent, transition.Selects, tempCase, tempGuards, tempProgram, transition.HasLocalVar, transition.FromState, transition.ToState, tempResetClocks, tempResetClockID);
                                 movedMainConfig.performedTransition.oroginalTransitions = new List<Transition>();
 
                                 if (transition.oroginalTransitions == null)

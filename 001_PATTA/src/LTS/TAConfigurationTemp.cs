@@ -6,7 +6,6 @@ using PAT.Common.Classes.Expressions.ExpressionClass;
 using PAT.Common.Classes.ModuleInterface;
 using PAT.Common.Classes.Expressions;
 using PAT.Common.Classes.LTS;
-using PAT.Common.Classes.SemanticModel;
 
 namespace PAT.TA.LTS
 {

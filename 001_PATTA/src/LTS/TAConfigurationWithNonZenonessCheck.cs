@@ -6,7 +6,6 @@ using PAT.Common.Classes.Expressions;
 using PAT.Common.Classes.DataStructure;
 using PAT.Common.Classes.Expressions.ExpressionClass;
 using PAT.Common.Classes.LTS;
-using PAT.Common.Classes.SourceRef;
 using PAT.Common.Classes.Ultility;
 
 namespace PAT.TA.LTS

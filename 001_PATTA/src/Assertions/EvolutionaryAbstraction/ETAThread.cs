@@ -1,14 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Diagnostics;
 using PAT.TA.LTS;
 using System.Windows.Forms;
 using PAT.Common.Classes.ModuleInterface;
 
 namespace PAT.TA.Assertions.EvolutionaryAbstraction
 {
-    public delegate void ReturnEvent(object sender);
 
     public class ETAThread
     {
@@ -153,7 +151,7 @@ namespace PAT.TA.Assertions.EvolutionaryAbstraction
                 // over-approximates the components, so the property holds.
                 if (!pairResult.Key)
                 {
-                    VerificationOutput.VerificationResult = VerificationResultType.Verified;
+                    VerificationOutput.VerificationResult = VerificationResultType.VALID;
                     VerificationOutput.NoOfStates = TotalStateNumber;
                     VerificationOutput.Transitions = TotalTransitionNumber;
                     return;
@@ -200,7 +198,7 @@ namespace PAT.TA.Assertions.EvolutionaryAbstraction
             }
 
             //-- Output final refinedModel
-            VerificationOutput.VerificationResult = VerificationResultType.Refuted;
+            VerificationOutput.VerificationResult = VerificationResultType.INVALID;
             VerificationOutput.CounterExampleTrace = new List<ConfigurationBase>();
 
             foreach (Trace t in pairResult.Value)

@@ -7,6 +7,7 @@ using PAT.TA.LTS;
 using PAT.TA.Assertions.EvolutionaryAbstraction;
 using PAT.Common.Classes.LTS;
 using System.Diagnostics;
+using Trace = PAT.TA.LTS.Trace;
 using PAT.Common.Classes.DataStructure;
 using PAT.Common.Classes.ModuleInterface;
 using PAT.Common.Classes.Expressions.ExpressionClass;

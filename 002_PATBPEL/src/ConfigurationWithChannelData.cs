@@ -25,7 +25,7 @@ namespace PAT.BPEL
             Expressions = expressions;
             // Construction always throws after the fields are set, so no instance of this class
             // can be obtained.
-            throw new PAT.BPEL.Utility.UnsupportedOperationException();
+            throw new PAT.BPEL.UnsupportedOperationException();
         }
     }
 }

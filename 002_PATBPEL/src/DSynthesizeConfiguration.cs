@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using PAT.Common.Classes.ModuleInterface;
 using PAT.BPEL.LTS.@base;
+using PAT.BPEL.Synthesis;
 
 namespace PAT.BPEL
 {
@@ -75,7 +76,7 @@ namespace PAT.BPEL
             dict.Add(idx, this);
         }
 
-        public override ConfigurationBase[] MakeOneMove()
+        public override IEnumerable<ConfigurationBase> MakeOneMove()
         {
             // Deadlock status is recomputed on every call, so links added after the first call
             // clear it; an empty forwardLinks list returns an empty array and marks this state

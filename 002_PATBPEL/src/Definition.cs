@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using PAT.Common.Classes.Ultility;
 using PAT.Common.Classes.Expressions.ExpressionClass;
-using PAT.Common.Classes.Expressions.ExpressionInterface;
 using PAT.Common;
 using Antlr.Runtime;
 using PAT.Common.Classes.DataStructure;

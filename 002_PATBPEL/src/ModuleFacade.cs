@@ -9,15 +9,10 @@ using PAT.Common;
 using PAT.Common.GUI;
 using PAT.Common.Ultility;
 using PAT.Common.Ultility.ConfigSettings;
-using PAT.Common.Classes.BaseClasses;
 using PAT.Common.Classes.ModuleInterface;
 using PAT.Common.Classes.Expressions.ExpressionClass;
-using PAT.Common.Classes.Expressions.RateFunction;
-using PAT.Common.Classes.Expressions.ExpressionClass.ExceptionExpressions;
 using PAT.BPEL.BPELParser.utility;
 using PAT.BPEL.GUI;
-using PAT.BPEL.Assertions.RefinementChecking;
-using PAT.BPEL.Assertions.DataStore;
 using PAT.BPEL.Utility;
 
 
@@ -119,7 +114,7 @@ namespace PAT.BPEL
             if (!string.IsNullOrEmpty(value))
                 BPELConstant.Option_SimulationType = (Specification.SimulationType)(Enum.Parse(typeof(Specification.SimulationType), value, true));
             else
-                BPELConstant.Option_SimulationType = Specification.SimulationType.Synthesis;
+                BPELConstant.Option_SimulationType = PAT.BPEL.Specification.SimulationType.Synthesis;
 
             // Compared with "True" as bool.ToString writes it, so a missing key defaults to true
             // and any other text means false.

@@ -11,7 +11,6 @@ using System.Linq;
 using PAT.BPEL.Assertions;
 using System.Xml.Linq;
 using PAT.BPEL.BPELParser.compiler;
-using PAT.BPEL.Simulator;
 using PAT.BPEL.LTS.activity;
 using PAT.BPEL.LTS;
 using PAT.BPEL.PPL;

@@ -7,13 +7,9 @@ using PAT.Common.Classes.ModuleInterface;
 using System.Collections.Generic;
 using PAT.BPEL.BPELParser;
 using PAT.BPEL.LTS.expression;
-using PAT.Common.Classes.CSProcess;
 using PAT.Common.Classes.Expressions.ExpressionClass;
 using System.Text;
 using PAT.BPEL.Synthesis;
-using PAT.BPEL.LTS.invoke;
-using PAT.BPEL.LTS.expression.variable;
-using PAT.BPEL.LTS.expression.variable.Member;
 using PAT.BPEL.BPELParser.formatter;
 using PAT.BPEL.Utility;
 using PAT.BPEL.PPL;
@@ -57,7 +53,7 @@ namespace PAT.BPEL
         /// A fresh ConfigInfo is created on every expansion, before successors are computed, so no
         /// data from an earlier move carries over.
         /// </summary>
-        public override ConfigurationBase[] MakeOneMove()
+        public override IEnumerable<ConfigurationBase> MakeOneMove()
         {
             this.ConfigInfo = new ConfigInfo();
             List<VerificationConfiguration> nextStates = this.BpelProcess.MoveOneStep(this);

@@ -2,11 +2,7 @@ namespace PAT.BPEL.Assertions
 {
     using PAT.Common.Classes.ModuleInterface;
     using PAT.Common.Classes.Expressions.ExpressionClass;
-    using PAT.Common.Classes.Expressions.ExpressionInterface;
-    using PAT.Common.Classes.DataStructure.LinkedList;
-    using PAT.Common.Classes.Expressions.ExpressionDataAttribute;
     using PAT.Common.Classes.SemanticModels.LTS.Assertion;
-    using MCPAT.LTS;
     using PAT.Common.Classes.LTS;
 
     /// <summary>

@@ -13,6 +13,7 @@ using PAT.BPEL.Exp;
 using PAT.BPEL.LTS.activity;
 using PAT.BPEL.PPL;
 using PAT.BPEL.ServiceRuntime;
+using PAT.BPEL.Synthesis;
 
 
 

@@ -2,16 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Xml.Linq;
 using System.IO;
-using PAT.Common.Classes.SemanticModel.Expression;
-using PAT.BPEL.BPELObjectModel;
 using PAT.BPEL.BPELObject;
 using PAT.BPEL.BPELObject.activity;
-using PAT.Common.Classes.SemanticModel;
 using PAT.BPEL.BPELParser.formatter;
 using PAT.BPEL.BPELObject.expression;
 using PAT.BPEL.BPELParser.utility;
 using PAT.BPEL.BPELObject.@base;
-using SequenceFlow = PAT.BPEL.BPELObject.activity.OSequence.SequenceFlow;
 
 
 

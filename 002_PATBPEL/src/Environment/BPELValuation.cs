@@ -125,6 +125,11 @@ namespace PAT.BPEL.Environment
             return ID;
         }
 
+        public string GetID(string prefix)
+        {
+            return prefix + "$" + GetID();
+        }
+
 
         public override bool IsEmpty()
         {

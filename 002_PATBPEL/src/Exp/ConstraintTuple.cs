@@ -1,7 +1,6 @@
 namespace PAT.BPEL.Exp
 {
     using System;
-    using PAT.BPEL.Exp.Services;
     using PAT.BPEL.Environment.@base;
 
     /// <summary>

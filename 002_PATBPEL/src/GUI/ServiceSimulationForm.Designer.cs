@@ -8,17 +8,10 @@ using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using PAT.BPEL.Assertions;
-using PAT.BPEL.SemanticAnalysis;
-using PAT.BPEL.SyntaxAnalysis;
-using PAT.BPEL.BPELParser.smtmodel;
 using PAT.BPEL.BPELParser.utility;
 using PAT.BPEL.Exp;
-using PAT.BPEL.SemanticAnalysis.SyntaxTree;
-using PAT.Common.Classes.CommonVerification;
-using PAT.BPEL.Tool;
 using System.Text.RegularExpressions;
 using PAT.Common.Classes.Expressions;
-using PAT.Common.Classes.SemanticAnalyzer.SyntaxTree;
 using System.Diagnostics;
 using Microsoft.Z3;
 namespace PAT.BPEL.GUI

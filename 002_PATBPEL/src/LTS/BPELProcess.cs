@@ -1,5 +1,5 @@
-using PAT.BPEL.Assertions.DataStore;
-using PAT.BPEL.BPELParser.bom;
+using static PAT.BPEL.Assertions.DataStore;
+using Import = PAT.BPEL.BPELParser.bom.Import;
 using PAT.BPEL.BPELParser.formatter;
 using PAT.BPEL.BPELParser.utility;
 using PAT.BPEL.LTS.@base;

@@ -5,7 +5,7 @@ using System.Xml.Linq;
 using System.Text;
 using PAT.BPEL.LTS.@base;
 using PAT.BPEL.BPELParser.formatter;
-using PAT.BPEL.Assertions.DataStore;
+using static PAT.BPEL.Assertions.DataStore;
 using PAT.BPEL.Synthesis;
 using PAT.BPEL.LTS;
 

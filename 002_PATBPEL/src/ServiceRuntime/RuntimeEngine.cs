@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 
 using PAT.BPEL.LTS.@base;
-using PAT.BPEL.LTS.step;
-using PAT.BPEL.Environment.runner;
 using PAT.BPEL.Environment.evaluator.xpath;
 using PAT.BPEL.Environment;
 using PAT.BPEL.ServiceAdaptor;

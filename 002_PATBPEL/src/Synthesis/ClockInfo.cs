@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using PAT.BPEL.LTS.node;
-using PAT.BPEL.Assertions.DataStore;
 using PAT.Common.Classes.Expressions.ExpressionClass;
 using PAT.BPEL.PPL;
 using PAT.BPEL.BPELParser.utility;

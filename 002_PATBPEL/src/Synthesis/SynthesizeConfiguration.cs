@@ -209,7 +209,7 @@ namespace PAT.BPEL.Synthesis
         }
 
         #endregion
-        public override ConfigurationBase[] MakeOneMove()
+        public override IEnumerable<ConfigurationBase> MakeOneMove()
         {
             // A fresh ConfigInfo is made on every move, so information from the previous expansion
             // is dropped.
@@ -287,7 +287,7 @@ namespace PAT.BPEL.Synthesis
             // The new clock is bounded only when the process actually kept it.
             if (Clocks.Contains((byte)clock))
             {
-                RTConstraint.AddInequality(clock, TimerOperationType.GreaterThanOrEq, 0);
+                RTConstraint.AddInequality(clock, TimerOperationType.GreaterThanOrEqualTo, 0);
             }
 
             RTConstraint.Delay();

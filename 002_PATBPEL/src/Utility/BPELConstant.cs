@@ -1,5 +1,5 @@
 using PAT.BPEL.LTS.expression;
-using PAT.BPEL.Specification;
+using static PAT.BPEL.Specification;
 
 
 namespace PAT.BPEL.Utility

@@ -9,7 +9,6 @@ using PAT.BPEL.LTS;
 using PAT.BPEL.LTS.@base;
 using System.Windows.Forms;
 using System.Web.Services.Description;
-using PAT.BPEL.IO;
 using System.Collections;
 using System.Linq;
 using System.Threading;
@@ -21,11 +20,10 @@ using PAT.Common.Classes.ModuleInterface;
 using PAT.BPEL.Synthesis;
 using PAT.BPEL.Environment;
 using PAT.BPEL.BPELParser.utility;
-using PAT.BPEL.ServiceSimulation.Simulator;
+using static PAT.BPEL.ServiceSimulation.Simulator;
 using PAT.BPEL.ServiceRuntime;
 using PAT.BPEL.Z3;
-using PAT.BPEL.Assertions.DataStore;
-using PAT.Common.Classes.CommonData;
+using static PAT.BPEL.Assertions.DataStore;
 
 namespace PAT.BPEL.Utility
 {
@@ -85,7 +83,7 @@ namespace PAT.BPEL.Utility
         {
             // Extract "r = runtimeValue"
             var expr1 = Constraint.NewConstraints();
-            expr1.AddInequality("r" ,TimerOperationType.EQ,runtimeValue);
+            expr1.AddInequality("r" ,TimerOperationType.Equals,runtimeValue);
             ProcessedRLTCLogicExpression = new AndExpression(rLTC, new ConstraintExpression(expr1));
         }
 
@@ -142,7 +140,7 @@ namespace PAT.BPEL.Utility
                 lock (SpinLock)
                 {
                     DateTime start = DateTime.Now;
-                    isSat = Z3.Z3.CheckSatisfiability(ctx, processedRLTCLogicExpression, ServiceSimulator.PartnerServiceToStipulatedRTSpec, true);
+                    isSat = Z3.Z3.CheckSatisfiability(ctx, processedRLTCLogicExpression, PAT.BPEL.ServiceSimulation.Simulator.PartnerServiceToStipulatedRTSpec, true);
                     TimeSpan satCallTime = DateTime.Now - start;
                     ServiceAdapter.TotalSATCallCnt++;
                     ServiceAdapter.TotalSATCallTime += satCallTime.Milliseconds;
@@ -275,7 +273,7 @@ namespace PAT.BPEL.Utility
             do
             {
                 var popedSC = stack.Pop();
-                ConfigurationBase[] configurations = popedSC.MakeOneMove();
+                IEnumerable<ConfigurationBase> configurations = popedSC.MakeOneMove();
                 foreach (var c in configurations)
                 {
                     string str = c.GetID();

@@ -1,7 +1,6 @@
 using System.Xml.Linq;
 
 using PAT.BPEL.Utility;
-using PAT.BPEL.BPELParser.exception;
 using PAT.BPEL.BPELParser.formatter;
 using PAT.BPEL.BPELObject.scope;
 using PAT.BPEL.BPELObject.@base;

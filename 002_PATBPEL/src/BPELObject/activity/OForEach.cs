@@ -10,11 +10,11 @@ namespace PAT.BPEL.BPELObject.activity {
 public class OForEach : PAT.BPEL.BPELObject.@base.OActivity
 {
     internal const long serialVersionUID = -1L;
-    public PAT.BPEL.BPELObject.OScope.Variable counterVariable;
+    public PAT.BPEL.BPELObject.activity.OScope.Variable counterVariable;
     public bool parallel;
     public OExpression startCounterValue, finalCounterValue;
     public CompletionCondition completionCondition;
-    public PAT.BPEL.BPELObject.OScope innerScope;
+    public PAT.BPEL.BPELObject.activity.OScope innerScope;
 
     public OForEach(PAT.BPEL.BPELObject.OProcess owner, PAT.BPEL.BPELObject.@base.OActivity parent) : base(owner, parent)
     {

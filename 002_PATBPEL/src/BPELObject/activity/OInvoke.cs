@@ -20,8 +20,8 @@ public class OInvoke : PAT.BPEL.BPELObject.@base.OActivity
     public string inputVarName;
     public string outputVarName;
     public PAT.BPEL.BPELObject.misc.OPartnerLink partnerLink;
-    public PAT.BPEL.BPELObject.OScope.Variable inputVar; //local input variable
-    public PAT.BPEL.BPELObject.OScope.Variable outputVar; //local output variable
+    public PAT.BPEL.BPELObject.activity.OScope.Variable inputVar; //local input variable
+    public PAT.BPEL.BPELObject.activity.OScope.Variable outputVar; //local output variable
     public PAT.BPEL.BPELParser.utility.MyOperation operation;
     public System.Xml.Linq.XName portType;
     public double blockRate;
@@ -63,7 +63,7 @@ public class OInvoke : PAT.BPEL.BPELObject.@base.OActivity
             List<PAT.BPEL.LTS.activity.Scope.CorrelationSet> LTSjoinCorrelationsOutput = info.ConvertCorrelationSet(joinCorrelationsOutput, info);
             // The block time passed to the LTS invoke is always zero here; the blockRate field is
             // not used.
-            int _blockTime;
+            byte _blockTime;
             _blockTime = 0;
             PAT.BPEL.LTS.activity.Invoke o = new PAT.BPEL.LTS.activity.Invoke(partnerLinkName, operationName, inputVarName, outputVarName, LTSPartnerLink, LTSinputVar, LTSoutputVar,
            operation, portType, PAT.BPEL.LTS.activity.Invoke.Status.Ready /* status */, LTSinitCorrelationsInput, LTSinitCorrelationsOutput, LTSassertCorrelationsInput, LTSassertCorrelationsOutput, LTSjoinCorrelationsInput, LTSjoinCorrelationsOutput,
@@ -81,28 +81,28 @@ public class OInvoke : PAT.BPEL.BPELObject.@base.OActivity
     {
         PAT.BPEL.BPELParser.formatter.XMLFormatter f = new PAT.BPEL.BPELParser.formatter.XMLFormatter("invoke", info.processNamespace);
         // correlations:
-        HashSet<PAT.BPEL.BPELObject.OScope.CorrelationSet> allCorrelationsPatternRequestResponse = new HashSet<PAT.BPEL.BPELObject.OScope.CorrelationSet>(initCorrelationsInput);
+        HashSet<PAT.BPEL.BPELObject.activity.OScope.CorrelationSet> allCorrelationsPatternRequestResponse = new HashSet<PAT.BPEL.BPELObject.activity.OScope.CorrelationSet>(initCorrelationsInput);
         // A set in both init lists goes to request-response and is removed from the request-only
         // and response-only sets below, so it is written once. For example, Input {A,B} and Output
         // {B,C} give request-response {B}, request {A}, response {C}.
         allCorrelationsPatternRequestResponse.IntersectWith(initCorrelationsOutput);
-        HashSet<PAT.BPEL.BPELObject.OScope.CorrelationSet> allCorrelationsPatternRequest = new HashSet<PAT.BPEL.BPELObject.OScope.CorrelationSet>(initCorrelationsInput);
+        HashSet<PAT.BPEL.BPELObject.activity.OScope.CorrelationSet> allCorrelationsPatternRequest = new HashSet<PAT.BPEL.BPELObject.activity.OScope.CorrelationSet>(initCorrelationsInput);
         allCorrelationsPatternRequest.ExceptWith(allCorrelationsPatternRequestResponse);
-        HashSet<PAT.BPEL.BPELObject.OScope.CorrelationSet> allCorrelationsPatternResponse = new HashSet<PAT.BPEL.BPELObject.OScope.CorrelationSet>(initCorrelationsOutput);
+        HashSet<PAT.BPEL.BPELObject.activity.OScope.CorrelationSet> allCorrelationsPatternResponse = new HashSet<PAT.BPEL.BPELObject.activity.OScope.CorrelationSet>(initCorrelationsOutput);
         allCorrelationsPatternResponse.ExceptWith(allCorrelationsPatternRequestResponse);
 
-        HashSet<PAT.BPEL.BPELObject.OScope.CorrelationSet> assertCorrelationsPatternRequestResponse = new HashSet<PAT.BPEL.BPELObject.OScope.CorrelationSet>(assertCorrelationsInput);
+        HashSet<PAT.BPEL.BPELObject.activity.OScope.CorrelationSet> assertCorrelationsPatternRequestResponse = new HashSet<PAT.BPEL.BPELObject.activity.OScope.CorrelationSet>(assertCorrelationsInput);
         assertCorrelationsPatternRequestResponse.IntersectWith(assertCorrelationsOutput);
-        HashSet<PAT.BPEL.BPELObject.OScope.CorrelationSet> assertCorrelationsPatternRequest = new HashSet<PAT.BPEL.BPELObject.OScope.CorrelationSet>(assertCorrelationsInput);
+        HashSet<PAT.BPEL.BPELObject.activity.OScope.CorrelationSet> assertCorrelationsPatternRequest = new HashSet<PAT.BPEL.BPELObject.activity.OScope.CorrelationSet>(assertCorrelationsInput);
         assertCorrelationsPatternRequest.ExceptWith(assertCorrelationsPatternRequestResponse);
-        HashSet<PAT.BPEL.BPELObject.OScope.CorrelationSet> assertCorrelationsPatternResponse = new HashSet<PAT.BPEL.BPELObject.OScope.CorrelationSet>(assertCorrelationsOutput);
+        HashSet<PAT.BPEL.BPELObject.activity.OScope.CorrelationSet> assertCorrelationsPatternResponse = new HashSet<PAT.BPEL.BPELObject.activity.OScope.CorrelationSet>(assertCorrelationsOutput);
         assertCorrelationsPatternResponse.ExceptWith(assertCorrelationsPatternRequestResponse);
 
-        HashSet<PAT.BPEL.BPELObject.OScope.CorrelationSet> joinCorrelationsPatternRequestResponse = new HashSet<PAT.BPEL.BPELObject.OScope.CorrelationSet>(joinCorrelationsInput);
+        HashSet<PAT.BPEL.BPELObject.activity.OScope.CorrelationSet> joinCorrelationsPatternRequestResponse = new HashSet<PAT.BPEL.BPELObject.activity.OScope.CorrelationSet>(joinCorrelationsInput);
         joinCorrelationsPatternRequestResponse.IntersectWith(joinCorrelationsOutput);
-        HashSet<PAT.BPEL.BPELObject.OScope.CorrelationSet> joinCorrelationsPatternRequest = new HashSet<PAT.BPEL.BPELObject.OScope.CorrelationSet>(joinCorrelationsInput);
+        HashSet<PAT.BPEL.BPELObject.activity.OScope.CorrelationSet> joinCorrelationsPatternRequest = new HashSet<PAT.BPEL.BPELObject.activity.OScope.CorrelationSet>(joinCorrelationsInput);
         joinCorrelationsPatternRequest.ExceptWith(joinCorrelationsPatternRequestResponse);
-        HashSet<PAT.BPEL.BPELObject.OScope.CorrelationSet> joinCorrelationsPatternResponse = new HashSet<PAT.BPEL.BPELObject.OScope.CorrelationSet>(joinCorrelationsOutput);
+        HashSet<PAT.BPEL.BPELObject.activity.OScope.CorrelationSet> joinCorrelationsPatternResponse = new HashSet<PAT.BPEL.BPELObject.activity.OScope.CorrelationSet>(joinCorrelationsOutput);
         joinCorrelationsPatternResponse.ExceptWith(joinCorrelationsPatternRequestResponse);
 
 
@@ -164,9 +164,9 @@ public class OInvoke : PAT.BPEL.BPELObject.@base.OActivity
     /// Writes one correlation child per set, all sharing the given initiate and pattern values. An
     /// empty set adds nothing.
     /// </summary>
-    public void handleCorrelation(PAT.BPEL.BPELParser.formatter.XMLFormatter xfCorrs, HashSet<PAT.BPEL.BPELObject.OScope.CorrelationSet> set, String initiate, String pattern, string ns)
+    public void handleCorrelation(PAT.BPEL.BPELParser.formatter.XMLFormatter xfCorrs, HashSet<PAT.BPEL.BPELObject.activity.OScope.CorrelationSet> set, String initiate, String pattern, string ns)
     {
-        foreach (PAT.BPEL.BPELObject.OScope.CorrelationSet csName in set)
+        foreach (PAT.BPEL.BPELObject.activity.OScope.CorrelationSet csName in set)
         {
             PAT.BPEL.BPELParser.formatter.XMLFormatter f = new PAT.BPEL.BPELParser.formatter.XMLFormatter("correlation", ns);
             f.AddAttribute("set", csName.name);

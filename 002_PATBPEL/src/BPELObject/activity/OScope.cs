@@ -4,7 +4,6 @@ using System.Text;
 using System.Xml.Linq;
 
 using PAT.BPEL.Utility;
-using PAT.BPEL.BPELParser.exception;
 using PAT.BPEL.BPELParser.formatter;
 using PAT.BPEL.BPELParser.bom;
 using PAT.BPEL.BPELObject.misc;

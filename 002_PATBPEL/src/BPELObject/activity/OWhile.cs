@@ -6,7 +6,6 @@ namespace PAT.BPEL.BPELObject.activity
     using PAT.BPEL.LTS.expression;
     using PAT.BPEL.BPELParser.formatter;
     using PAT.BPEL.BPELObject.expression;
-    using PAT.BPEL.BPELParser.define;
     using PAT.BPEL.LTS.@base;
     using PAT.BPEL.BPELParser.objgenerator;
     using PAT.BPEL.BPELParser.api;

@@ -4,7 +4,6 @@ namespace PAT.BPEL.BPELObject.misc
     using System.Collections.Generic;
     using System.Xml.Linq;
     using System.Collections.ObjectModel;
-    using PAT.BPEL.BPELParser.define;
     using PAT.BPEL.BPELParser.formatter;
     using PAT.BPEL.LTS.scope;
     using PAT.BPEL.BPELParser.objgenerator;

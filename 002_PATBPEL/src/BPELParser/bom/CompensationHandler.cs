@@ -1,5 +1,4 @@
 using System.Xml.Linq;
-using PAT.BPEL.BPELParser.bom.utility;
 
 namespace PAT.BPEL.BPELParser.bom
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Xml.Linq;
-using PAT.BPEL.BPELParser.utility.uri;
 
 namespace PAT.BPEL.BPELParser.bom
 {

@@ -1,7 +1,6 @@
 using System.Xml.Linq;
 using System.Xml.Schema;
 
-using PAT.BPEL.BPELParser.exceptions;
 using PAT.BPEL.BPELParser.api;
 
  

@@ -1,12 +1,8 @@
 using System;
 using System.Collections.Generic;
-using PAT.BPEL.BPELObject.ws;
 using PAT.BPEL.BPELParser.utility;
 using PAT.BPEL.BPELObject.@base;
 using PAT.BPEL.BPELParser.api;
-using PAT.BPEL.BPELParser.api.Issues;
-using PAT.BPEL.BPELParser.codegen;
-using PAT.BPEL.BPELCompiler;
 using PAT.BPEL.BPELObject.activity;
 using PAT.BPEL.Utility;
 

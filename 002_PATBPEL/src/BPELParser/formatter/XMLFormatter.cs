@@ -51,6 +51,16 @@ namespace PAT.BPEL.BPELParser.formatter
             element.Add(new XAttribute(name, value));
         }
 
+        public void AddAttribute(XName name, String value)
+        {
+            element.Add(new XAttribute(name, value));
+        }
+
+        public void AddTextContent(String text)
+        {
+            element.Add(text);
+        }
+
         public void AddContent(XElement el)
         {
             if (el != null)

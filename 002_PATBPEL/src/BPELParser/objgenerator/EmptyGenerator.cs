@@ -6,7 +6,6 @@ using PAT.BPEL.BPELParser.bom;
 using PAT.BPEL.BPELObject.@base;
 using PAT.BPEL.BPELParser.utility;
 using PAT.BPEL.BPELObject.activity;
-using PAT.BPEL.BPELParser.nodes.expr;
 
 namespace PAT.BPEL.BPELParser.objgenerator
 {

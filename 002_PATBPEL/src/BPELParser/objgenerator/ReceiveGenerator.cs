@@ -6,9 +6,7 @@ using PAT.BPEL.BPELParser.bom;
 using PAT.BPEL.BPELObject.@base;
 using PAT.BPEL.BPELParser.utility;
 using PAT.BPEL.BPELObject.activity;
-using PAT.BPEL.BPELParser.nodes.expr;
 
-using PAT.BPEL.BPELParser.exceptions;
 using PAT.BPEL.BPELParser.api;
 
 namespace PAT.BPEL.BPELParser.objgenerator

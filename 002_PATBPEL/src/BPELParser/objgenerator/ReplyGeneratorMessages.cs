@@ -1,17 +1,14 @@
 using System;
 using PAT.BPEL.BPELParser.api;
 using PAT.BPEL.BPELParser.bom;
-using PAT.BPEL.BPELParser.bom.utility;
 using PAT.BPEL.BPELParser.formatter;
 using PAT.BPEL.BPELParser.objgenerator;
 using PAT.BPEL.BPELParser.utility;
-using PAT.BPEL.Assertions.DataStore;
 using PAT.BPEL.LTS.@base;
 using PAT.BPEL.LTS.activity;
 using PAT.BPEL.LTS.expression;
 using PAT.BPEL.Utility;
 using PAT.Common.Classes.Expressions.ExpressionClass;
-using PAT.Common.Classes.Expressions.ExpressionInterface;
 using PAT.BPEL.LTS.other;
 using PAT.BPEL.PPL;
 

@@ -1,11 +1,8 @@
 using PAT.BPEL.Environment.@base;
-using PAT.BPEL.LTS.data;
 using System;
 using System.Xml.Linq;
-using PAT.BPEL.LTS.exp;
 using System.Xml.Schema;
 using PAT.BPEL.PPL;
-using Configuration = PAT.BPEL.ServiceRuntime.Configuration;
 
 
 namespace PAT.BPEL.Environment.@base
@@ -17,9 +14,9 @@ namespace PAT.BPEL.Environment.@base
 
       public abstract BPELValue GetClone();
 
-      public abstract XNode GetXMLValue();
+      public virtual XNode GetXMLValue() { throw new NotSupportedException(); }
 
-      public abstract XElement GetXMLElement();
+      public virtual XElement GetXMLElement() { throw new NotSupportedException(); }
 
       // Replace Nulls in this Composite by the corresponding values in "Composite mv".
 
@@ -38,6 +35,10 @@ namespace PAT.BPEL.Environment.@base
       #region public methods
 
       public abstract void AssignValue(XObject obj);
+
+      public virtual void setText(string text) { throw new NotSupportedException(); }
+
+      public virtual void SetElement(XElement xe) { throw new NotSupportedException(); }
 
       #endregion
       #region methods overriden

@@ -10,7 +10,6 @@ using PAT.BPEL.Environment.@base;
 using PAT.BPEL.LTS.expression;
 using PAT.BPEL.Utility;
 using PAT.BPEL.LTS.scope;
-using PAT.BPEL.Specification;
 using PAT.BPEL.Environment.evaluator.xpath;
 using PAT.BPEL.Synthesis;
 using System.Xml.Linq;
@@ -268,7 +267,7 @@ namespace PAT.BPEL.LTS.activity
 
         public class DirectRef : BProcess, RValue, LValue
         {
-            public PAT.BPEL.LTS.scope.Scope.Variable variable;
+            public PAT.BPEL.LTS.activity.Scope.Variable variable;
 
             public System.Xml.Linq.XName elName;
 

@@ -4,11 +4,7 @@ using PAT.BPEL.LTS.@base;
 using PAT.BPEL.LTS.scope;
 using PAT.BPEL.Environment;
 using PAT.BPEL.LTS.expression;
-using PAT.BPEL.Environment.evaluator.controlflow;
-using PAT.BPEL.Specification;
 using PAT.BPEL.Utility;
-using PAT.BPEL.Model;
-using PAT.BPEL.Assertions.DataStore;
 using PAT.BPEL.BPELParser.formatter;
 using System.Xml.Linq;
 

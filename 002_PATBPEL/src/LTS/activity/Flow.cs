@@ -5,23 +5,17 @@ using System.Linq;
 using System.Collections.Generic;
 using System.Web;
 using PAT.BPEL.LTS.@base;
-using PAT.Common.Classes.BaseAbstractClass;
 using PAT.Common.Classes.DataStructure;
 using PAT.Common.Classes.Expressions.ExpressionClass;
-using PAT.Common.Classes.CommonError;
 using PAT.Common.Classes.LTS;
-using PAT.Common.Classes.ProcessError;
-using PAT.Common.Utility;
 
 
-using PAT.BPEL.LTS.variable;
 using PAT.BPEL.LTS.scope;
-using PAT.BPEL.Assertions.DataStore;
+using static PAT.BPEL.Assertions.DataStore;
 using PAT.BPEL.Environment;
 using PAT.BPEL.Utility;
 using PAT.BPEL.PPL;
 using PAT.BPEL.Synthesis;
-using PATExtension.Interface;
 using PAT.BPEL.BPELParser.formatter;
 
 

@@ -1,4 +1,4 @@
-using PAT.BPEL.Assertions.DataStore;
+using static PAT.BPEL.Assertions.DataStore;
 using PAT.BPEL.BPELParser.formatter;
 using PAT.BPEL.LTS.@base;
 using PAT.BPEL.LTS.expression;

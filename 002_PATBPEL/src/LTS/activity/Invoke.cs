@@ -3,12 +3,10 @@ using System.Collections.Generic;
 using System.Text;
 using System.Xml.Linq;
 
-using PAT.BPEL.Assertions.DataStore;
+using static PAT.BPEL.Assertions.DataStore;
 using PAT.Common.Classes.Expressions.ExpressionClass;
 using PAT.Common.Classes.SemanticModels.LTS;
-using PAT.Common.Classes.SemanticModel;
 using PAT.Common.Classes.SemanticModels.LTS;
-using PAT.Common.Utility;
 
 using PAT.BPEL.BPELObject.@base;
 using PAT.BPEL.BPELParser.formatter;
@@ -19,7 +17,6 @@ using PAT.BPEL.LTS.other;
 using PAT.BPEL.Synthesis;
 using PAT.BPEL.Utility;
 using System.Diagnostics;
-using PAT.BPEL.Environment.steps;
 using PAT.BPEL.Environment.evaluator;
 using PAT.BPEL.ServiceSimulation;
 using System.Threading;

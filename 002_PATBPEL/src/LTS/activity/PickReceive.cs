@@ -10,10 +10,10 @@ using PAT.BPEL.BPELParser.utility;
 using PAT.BPEL.Utility;
 using PAT.BPEL.Environment;
 using System.Diagnostics;
-using PAT.BPEL.ServiceSimulation.Simulator;
+using static PAT.BPEL.ServiceSimulation.Simulator;
 using PAT.BPEL.Synthesis;
 using System.Threading;
-using PAT.BPEL.Assertions.DataStore;
+using static PAT.BPEL.Assertions.DataStore;
 using PAT.BPEL.PPL;
 
 namespace PAT.BPEL.LTS.activity
@@ -215,7 +215,7 @@ namespace PAT.BPEL.LTS.activity
                 var paramName = this.getResponseTimeParamName();
                 // This throws KeyNotFoundException if the simulator has no stipulated response
                 // time for this partner link.
-                int responseTime = ServiceSimulation.Simulator.Simulator.PartnerServiceToStipulatedRT[paramName];
+                int responseTime = ServiceSimulation.Simulator.PartnerServiceToStipulatedRT[paramName];
                 responseTime = BPELUtility.HandleRLTCExecute(responseTime);
 
                 int timeoutPeriod = onAlarms[0].forExpr.GetDelay();

@@ -14,7 +14,7 @@ using PAT.BPEL.ServiceSimulation;
 using PAT.BPEL.BPELObject.expression;
 using PAT.BPEL.BPELParser.objgenerator;
 using PAT.BPEL.BPELParser.api;
-using PAT.BPEL.Assertions.DataStore;
+using static PAT.BPEL.Assertions.DataStore;
 
 namespace PAT.BPEL.LTS.activity
 {
@@ -186,7 +186,7 @@ namespace PAT.BPEL.LTS.activity
             //by default, we have another 'else' to 'skip'.
             if (!(_cases[_cases.Count - 1].expression is ConstantExpression))
             {
-                SynthesizeConfiguration _case1 = new SynthesizeConfiguration(new PAT.BPEL.LTS.activity.Skip(), "τ", "[Else]", eStep.BPELGlobalEnv, false, eStep.RTConstraint, eStep.RTDelay,
+                SynthesizeConfiguration _case1 = new SynthesizeConfiguration(new PAT.BPEL.LTS.Skip(), "τ", "[Else]", eStep.BPELGlobalEnv, false, eStep.RTConstraint, eStep.RTDelay,
                     BPELUtility.IsBadState(eStep, this));
                 result.Add(_case1);
             }

@@ -1,6 +1,6 @@
 using PAT.BPEL.BPELParser.formatter;
 using System.Xml.Linq;
-using PAT.BPEL.Assertions.DataStore;
+using static PAT.BPEL.Assertions.DataStore;
 using System.Text;
 
 namespace PAT.BPEL.LTS.activity

@@ -1,7 +1,6 @@
 using System.Linq;
 using System.Text;
 using PAT.BPEL.LTS.@base;
-using PAT.BPEL.LTS.variables;
 using PAT.BPEL.Assertions;
 using PAT.Common.Classes.Expressions.ExpressionClass;
 using PAT.BPEL.BPELParser.formatter;

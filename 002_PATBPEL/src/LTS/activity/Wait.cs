@@ -5,16 +5,14 @@ using System.Text;
 using PAT.BPEL.Environment;
 using System.Xml.Linq;
 using PAT.BPEL.BPELParser.formatter;
-using PAT.BPEL.BPELParser.bom;
-using PAT.BPEL.LTS.expression.variable;
+using PAT.BPEL.LTS.@base; using Expression = PAT.BPEL.LTS.expression.Expression;
 using PAT.BPEL.LTS.expression;
 using PAT.Common.Classes.ModuleInterface;
-using PAT.Common.Classes.CSProcess;
 using PAT.BPEL.Utility;
 using PAT.Common.Classes.Expressions.ExpressionClass;
 using PAT.BPEL.Synthesis;
 using PAT.BPEL.PPL;
-using PAT.BPEL.Assertions.DataStore;
+using static PAT.BPEL.Assertions.DataStore;
 
 namespace PAT.BPEL.LTS.activity
 {
@@ -127,7 +125,7 @@ namespace PAT.BPEL.LTS.activity
 
         public override XElement ToXML(XMLFormatterInfo info)
         {
-            XMLFormatter formatter = new XMLFormatter(Bpel11QNames.WAIT.LocalName, info.processNamespace);
+            XMLFormatter formatter = new XMLFormatter(PAT.BPEL.BPELParser.bom.Bpel11QNames.WAIT.LocalName, info.processNamespace);
             formatter.AddAttribute(GetStandardAttribute(info));
             // The timer attribute is written only once a clock has been assigned.
             if (this.TimerID != 0)

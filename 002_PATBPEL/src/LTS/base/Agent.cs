@@ -6,21 +6,14 @@ using PAT.Common.Classes.Expressions.ExpressionClass;
 using PAT.BPEL.BPELParser.utility;
 using PAT.BPEL.BPELParser.formatter;
 using PAT.BPEL.BPELObject.@base;
-using PAT.BPEL.BPELParser.BPELObject.activity;
-using PAT.BPEL.BPELParser.BPELObject.activity.structured;
 using PAT.BPEL.Environment;
-using PAT.BPEL.Environment.type;
 using PAT.BPEL.Environment.@base;
 using PAT.BPEL.Utility;
-using PAT.BPEL.Assertions.DataStore;
+using static PAT.BPEL.Assertions.DataStore;
 using PAT.BPEL.LTS.@base;
 using PAT.BPEL.LTS.activity;
-using PAT.BPEL.LTS.cf;
 using PAT.BPEL.LTS.expression;
-using PAT.BPEL.LTS.node;
-using PAT.BPEL.LTS.partner;
 using PAT.BPEL.LTS.scope;
-using PAT.BPEL.PTA;
 using Variable = PAT.BPEL.LTS.activity.Scope.Variable;
 
 

@@ -4,12 +4,11 @@ using PAT.BPEL.LTS.activity;
 using System.Xml.Linq;
 using PAT.BPEL.BPELParser.formatter;
 using PAT.BPEL.Environment;
-using PAT.BPEL.LTS.activity.PickReceive;
+using static PAT.BPEL.LTS.activity.PickReceive;
 using PAT.BPEL.Synthesis;
 using PAT.Common.Classes.Expressions;
 using PAT.Common.Classes.Expressions.ExpressionClass;
 using PAT.Common.Classes.LTS;
-using PAT.Common.Classes.Expressions.Type;
 
 namespace PAT.BPEL.LTS.@base
 {
@@ -23,6 +22,11 @@ namespace PAT.BPEL.LTS.@base
         /// Each process has its own unique process ID which used to identify a location in a process graph.
         /// </summary>
         public string ProcessID;
+
+        public string GetProcessID()
+        {
+            return ProcessID;
+        }
 
         public virtual void Execute()
         {

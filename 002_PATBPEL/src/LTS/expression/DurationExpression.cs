@@ -6,15 +6,11 @@ using PAT.BPEL.BPELParser.bom;
 using PAT.BPEL.BPELParser.formatter;
 using PAT.BPEL.Utility;
 using PAT.Common.Classes.Expressions.ExpressionClass;
-using PAT.Common.Classes.CSProcess;
 using System.Xml;
 using PAT.Common.Classes.DataStructure;
-using PAT.Common.Classes.BA;
 using PAT.Common.Classes.SemanticModels.LTS;
-using PAT.BPEL.LTS.expression.variable;
-using PAT.BPEL.LTS.constant;
 using PAT.BPEL.Synthesis;
-using PAT.BPEL.Assertions.DataStore;
+using static PAT.BPEL.Assertions.DataStore;
 
 namespace PAT.BPEL.LTS.expression
 {

@@ -11,11 +11,10 @@ using PAT.BPEL.BPELParser.utility;
 using PAT.BPEL.BPELObject.expression;
 using PAT.BPEL.ServiceSimulation;
 using Antlr.Runtime.Misc;
-using PAT.BPEL.DZ3;
 using System.Linq;
 using Microsoft.Z3;
 using Antlr.Runtime;
-using PAT.BPEL.Assertions.DataStore;
+using static PAT.BPEL.Assertions.DataStore;
 using PAT.BPEL.BPELParser.objgenerator;
 
 namespace PAT.BPEL.LTS.expression 

@@ -1,4 +1,4 @@
-using PAT.BPEL.Assertions.DataStore;
+using static PAT.BPEL.Assertions.DataStore;
 using PAT.BPEL.BPELParser.utility;
 using PAT.BPEL.Environment;
 using PAT.BPEL.Environment.@base;

@@ -19,6 +19,6 @@ namespace PAT.BPEL.LTS.expression
     public abstract class VarType : BProcess
     {
         public abstract BPELValue ToValue(Assign.RValue InitialValue, BPELValuation GlobalEnv, ConfigInfo ci);
-        public abstract BPELValue ToValue(XElement partValue, BPELValuation GlobalEnv, ConfigInfo ci);
+        public virtual BPELValue ToValue(XElement partValue, BPELValuation GlobalEnv, ConfigInfo ci) { throw new NotSupportedException(); }
     }
 }

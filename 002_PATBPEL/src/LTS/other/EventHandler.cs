@@ -9,7 +9,7 @@ using PAT.BPEL.BPELParser.formatter;
 using System.Text;
 using PAT.BPEL.Synthesis;
 using PAT.BPEL.BPELParser.utility;
-using PAT.BPEL.Assertions.DataStore;
+using static PAT.BPEL.Assertions.DataStore;
 using PAT.BPEL.Utility;
 
 namespace PAT.BPEL.LTS.other

@@ -7,7 +7,7 @@ using System.Xml.Linq;
 using PAT.BPEL.BPELParser.formatter;
 using PAT.BPEL.LTS.activity;
 using PAT.BPEL.Utility;
-using PAT.BPEL.Assertions.DataStore;
+using static PAT.BPEL.Assertions.DataStore;
 
 namespace PAT.BPEL.LTS.other
 {

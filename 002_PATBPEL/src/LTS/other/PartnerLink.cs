@@ -9,7 +9,7 @@ using PAT.BPEL.LTS.activity;
 using PAT.BPEL.LTS.scope;
 using PAT.BPEL.Utility;
 using PAT.BPEL.BPELParser.formatter;
-using PAT.BPEL.Assertions.DataStore;
+using static PAT.BPEL.Assertions.DataStore;
 using PAT.BPEL.BPELParser.utility;
 
 namespace PAT.BPEL.LTS.other

@@ -7,7 +7,7 @@ namespace PAT.BPEL.LTS.scope
     using PAT.BPEL.BPELParser.formatter;
     using System.Xml.Linq;
     using PAT.BPEL.Utility;
-    using PAT.BPEL.Assertions.DataStore;
+    using static PAT.BPEL.Assertions.DataStore;
 
     /// <summary>
     /// A catch clause modelled as a scope, so it carries its own variables alongside the fault

@@ -1,7 +1,6 @@
 using System.Text;
 using System.Xml.Linq;
 using PAT.BPEL.Environment;
-using PAT.BPEL.Parser;
 using PAT.BPEL.LTS;
 using PAT.BPEL.LTS.expression;
 using PAT.BPEL.LTS.@base;
@@ -12,8 +11,7 @@ using PAT.BPEL.BPELObject.misc;
 using PAT.BPEL.BPELObject.activity;
 using PAT.BPEL.BPELParser.utility;
 using PAT.BPEL.BPELParser.formatter;
-using PAT.BPEL.Assertions.DataStore;
-using PAT.BPEL.Assertions.Relation;
+using static PAT.BPEL.Assertions.DataStore;
 
 namespace PAT.BPEL.LTS.scope
 {

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Microsoft.Z3;
 
-namespace PAT.BPEL.Exp.PAT.BPEL.Exp
+namespace PAT.BPEL.Exp
 {
     /// <summary>
     /// A logical negation of a single operand.

@@ -1,0 +1,54 @@
+using System.Collections.Generic;
+using System.Xml.Linq;
+using PAT.BPEL.BPELParser.formatter;
+using PAT.BPEL.LTS.@base;
+using PAT.BPEL.Synthesis;
+
+namespace PAT.BPEL.LTS
+{
+    /// <summary>
+    /// A finished activity: it takes no steps, ignores timers, and has a fixed process ID.
+    /// It is an Activity so that it can stand in a branch of a Flow or a Scope.
+    /// </summary>
+    public class Skip : Activity
+    {
+        public Skip() : base((Activity)null)
+        {
+            ProcessID = "`55";
+        }
+
+        public override void Execute()
+        {
+        }
+
+        public override BProcess SetTimer(byte newTimerID, ClockInfo clocks)
+        {
+            return this;
+        }
+
+        public override List<VerificationConfiguration> MoveOneStep(VerificationConfiguration eStep)
+        {
+            return new List<VerificationConfiguration>();
+        }
+
+        public override List<SynthesizeConfiguration> MoveOneStep(SynthesizeConfiguration eStep)
+        {
+            return new List<SynthesizeConfiguration>();
+        }
+
+        public override bool IsSkipProcess()
+        {
+            return true;
+        }
+
+        public override string ToString(XMLFormatterInfo info)
+        {
+            return ToXML(info).ToString();
+        }
+
+        public override XElement ToXML(XMLFormatterInfo info)
+        {
+            return new XMLFormatter("skip", "").ToXML();
+        }
+    }
+}

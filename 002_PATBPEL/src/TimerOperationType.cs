@@ -1,0 +1,14 @@
+namespace PAT.BPEL
+{
+    public enum TimerOperationType
+    {
+        Equals,
+        GreaterThan,
+        GreaterThanOrEqualTo,
+        LessThan,
+        LessThanOrEqualTo,
+        Normal_Wait,
+        ResetTimerOpt,
+        ResponseTime
+    }
+}

@@ -335,10 +335,10 @@ namespace PAT.BPEL.Utility
         /// </summary>
         public static string GetDefaultXSDPath(string fileName)
         {
-            var defaultXSDPath = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Modules\\BPEL\\BPELParser\\DefaultXSD\\");
+            var defaultXSDPath = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Modules", "BPEL", "BPELParser", "DefaultXSD") + System.IO.Path.DirectorySeparatorChar;
             if (!System.IO.Directory.Exists(defaultXSDPath))
             {
-                defaultXSDPath = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "BPELParser\\DefaultXSD\\");
+                defaultXSDPath = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "BPELParser", "DefaultXSD") + System.IO.Path.DirectorySeparatorChar;
             }
             return System.IO.Path.Combine(defaultXSDPath, fileName);
         }

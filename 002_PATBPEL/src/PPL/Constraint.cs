@@ -1050,6 +1050,7 @@ namespace PAT.BPEL.PPL
             Console.Out.WriteLine("c2 changed =" + c2);
         }
 
+#if DBM_TEST
         public static void RunDBMTest()
         {
             PAT.Common.Classes.DataStructure.DBM dbm = new PAT.Common.Classes.DataStructure.DBM();
@@ -1063,6 +1064,7 @@ namespace PAT.BPEL.PPL
             dbm.GetCanonicalForm();
             Console.Out.WriteLine("%%%%% dbmToString() After CanonicalForm: " + dbm);
         }
+#endif
 
         public static void RunTests2()
         {

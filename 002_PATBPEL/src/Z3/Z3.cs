@@ -59,7 +59,7 @@ namespace PAT.BPEL.Z3
                     break;
 
                 case Status.UNKNOWN:
-                    text1 = "true";
+                    text1 = ApplyResultToString(result1);
                     break;
             }           
 
@@ -80,7 +80,7 @@ namespace PAT.BPEL.Z3
             }
             Tactic[] tacticArray1 = new Tactic[] { ctx.MkTactic("propagate-values"), ctx.MkTactic("ctx-solver-simplify"), ctx.ParAndThen(ctx.Repeat(ctx.OrElse(ctx.MkTactic("split-clause"), ctx.Skip()), uint.MaxValue), ctx.MkTactic("propagate-ineqs")), ctx.MkTactic("tseitin-cnf") };
             Params parameters1 = ctx.MkParams();
-            parameters1.Add("elim - and", true);
+            parameters1.Add("elim_and", true);
             Tactic tactic1 = ctx.Then(ctx.With(ctx.MkTactic("simplify"), parameters1), ctx.MkTactic("simplify"), tacticArray1);
             Goal goal1 = ctx.MkGoal(true, false, false);
             BoolExpr expr2 = resultExpression.ToSMTExpression(ctx, dictionary1);

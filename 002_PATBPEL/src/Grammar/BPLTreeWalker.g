@@ -38,7 +38,7 @@ using PAT.Common.Classes.Ultility;
 		{
 			throw new ParsingException("line " + name.Line + ":" + name.CharPositionInLine + " Process " + name.Text + " is not defined.");
 		}
-		return new DefinitionRef(name.Text);
+		return new DefinitionRef(name.Text, Spec);
 	}
 
 	void AddAssertion(AssertionBase assertion)

@@ -41,8 +41,8 @@ namespace PAT.TA.Assertions
 
             Specification thisSpec = spec as Specification;
 
-            this.InitialStep = new TAConfiguration(Process, "init", null, thisSpec.SpecValuation.GetVariableClone(Process.GetGlobalVariables()), Process.GetInitialDBM());
-            ((TAConfiguration)this.InitialStep).Delay();
+            this.InitialStep = new TAConfigurationTemp(Process, "init", null, thisSpec.SpecValuation.GetVariableClone(Process.GetGlobalVariables()), Process.GetInitialFullDBM());
+            ((TAConfigurationTemp)this.InitialStep).Delay();
 
             foreach (AddimissibleBehavior addBehavior in ModelCheckingOptions.AddimissibleBehaviors)
             {
@@ -273,6 +273,7 @@ namespace PAT.TA.Assertions
         public void Determining(TimedAutomataBuilded automata)
         {
             HashSet<string> distinctStates = new HashSet<string>();
+            bool deterministic = true;
             Stack<DeterminedState> watingList = new Stack<DeterminedState>(1024);
 
             // At the start every clock has instance 1, and its key "id-1" maps to the zone index
@@ -438,6 +439,7 @@ namespace PAT.TA.Assertions
                 /// checking if the determined state had been processed before
                 foreach (var state in tobeDetermined)
                 {
+                    deterministic &= state.statesActive.Count == 1;
                     string stateStr = state.GetID();
                     if (!distinctStates.Contains(stateStr))
                     {
@@ -447,10 +449,10 @@ namespace PAT.TA.Assertions
 
                 }
             }
-                // The count is the number of distinct determinised states. The verdict is always
-                // TRUE.
+                // The count is the number of distinct determinised states. A determinised state
+                // holding two locations means one event led to both: not deterministic.
                 VerificationOutput.NoOfStates = distinctStates.Count;
-                VerificationOutput.VerificationResult = VerificationResultType.VALID;
+                VerificationOutput.VerificationResult = deterministic ? VerificationResultType.VALID : VerificationResultType.INVALID;
 
         }
 

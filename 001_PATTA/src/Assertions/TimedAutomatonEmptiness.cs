@@ -439,7 +439,7 @@ namespace PAT.TA.Assertions
                                 for (short j = 1; j < config.model.Automata.dbmInfo.dim; j++)
                                 {
                                     int curValue = tmpDBM.GetTimerUpper(j, config.model.Automata.dbmInfo.dim);
-                                    if(curValue != int.MinValue){
+                                    if(curValue != int.MaxValue){
                                         upperBounds.Add(j);
                                     }
                                 }

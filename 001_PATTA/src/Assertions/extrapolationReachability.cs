@@ -259,7 +259,7 @@ namespace PAT.TA.Assertions
 
             // When the target is unreachable, the trace built during the depth-first search holds
             // only the last explored branch, so it is cleared.
-            assertion.VerificationOutput.CounterExampleTrace = null;
+            assertion.VerificationOutput.CounterExampleTrace.Clear();
             assertion.VerificationOutput.VerificationResult = VerificationResultType.INVALID;
             assertion.VerificationOutput.NoOfStates = count + PASSED.Count;
             return;

@@ -1,0 +1,97 @@
+using System.Linq;
+using System.Security;
+using PAT.Common.Classes.ModuleInterface;
+using PAT.TA.Assertions;
+using PAT.TA.LTS;
+using Xunit;
+
+namespace PAT.Tests.TA
+{
+    public class AssertionTests
+    {
+        // P alternates a and b; with bound 1, b (x >= 2) can never be taken in p1 (x <= 1).
+        static string Loop(int bound, string extra = "")
+        {
+            return "process P $(x) { state p0 inv(x <= 2) init; state p1 inv(x <= " + bound + ");" +
+                   " trans p0 -> p1 { event a; clockguard x >= 1; reset x; } trans p1 -> p0 { event b; clockguard x >= 2; reset x; } " + extra + "}";
+        }
+
+        static TimedAutomata Net(Specification spec, string process)
+        {
+            return ((TAConfiguration)spec.SimulationInitialization(process)).Automata;
+        }
+
+        static Specification Spec(string declaration)
+        {
+            return new Specification("<TA><Declaration>" + SecurityElement.Escape(declaration) + "</Declaration></TA>", "", "");
+        }
+
+        static string Verify(Specification spec, AssertionBase assertion, string engine = null)
+        {
+            assertion.Initialize(spec);
+            assertion.SelectedEngineName = engine ?? assertion.ModelCheckingOptions.AddimissibleBehaviors[0].VerificationEngines[0];
+            assertion.RunVerification();
+            return assertion.GetResultString();
+        }
+
+        [Fact]
+        public void DeadlockAndEveryReachabilityEngine()
+        {
+            Assert.Contains("is VALID", Verify(Spec(Loop(3)), new TAAssertionDeadLock(Net(Spec(Loop(3)), "P"))));
+            Specification stuck = Spec(Loop(1));
+            string deadlock = Verify(stuck, new TAAssertionDeadLock(Net(stuck, "P")), "Breadth First Search");
+            Assert.Contains("NOT valid", deadlock);
+            Assert.Contains("<init -> a>", deadlock);
+
+            // y is never reset, so only extrapolation or LU simulation ends the search.
+            foreach (string late in new[] { "", " && x > 1" })
+            {
+                Specification spec = Spec("var v = 0; #define goal v == 1; process Q $(x, y) { state q0 inv(x <= 1) init; state q1; " +
+                                          "trans q0 -> q0 { event t; clockguard x == 1; reset x; } trans q0 -> q1 { event g; clockguard y >= 3" + late + "; program { v = 1; } } }");
+                TAAssertionReachability probe = new TAAssertionReachability(Net(spec, "Q"), "goal");
+                probe.Initialize(spec);
+                foreach (string engine in probe.ModelCheckingOptions.AddimissibleBehaviors[0].VerificationEngines)
+                {
+                    string result = Verify(spec, new TAAssertionReachability(Net(spec, "Q"), "goal"), engine);
+                    Assert.Contains(late == "" ? "is VALID.\n" : "is NOT valid.", result.Replace("\r", ""));
+                    Assert.Equal(late == "", result.Contains("<init -> t -> t -> g>"));
+                }
+            }
+        }
+
+        [Fact]
+        public void LtlNeedsAnAcceptingNonZenoCycle()
+        {
+            Specification spec = Spec(Loop(3));
+            Assert.Contains("is VALID", Verify(spec, new TAAssertionLTL(Net(spec, "P"), "[]<> b")));
+            Assert.Contains("NOT valid", Verify(spec, new TAAssertionLTL(Net(spec, "P"), "[] a")));
+            // Every infinite run of a is Zeno (x <= 1, never reset), so none counts.
+            Specification zeno = Spec("process Z $(x) { state z0 inv(x <= 1) init; trans z0 -> z0 { event a; } }");
+            Assert.Contains("is VALID", Verify(zeno, new TAAssertionLTL(Net(zeno, "Z"), "[] !a")));
+            // A handshake bounds no clock here, so repeating it forever is not Zeno.
+            Specification sync = Spec("channel ch; process P $(x) { state p0 init; trans p0 -> p0 { event ch!; } } process R { state r0 init; trans r0 -> r0 { event ch?; } } Sys = P() ||| R();");
+            Assert.Contains("NOT valid", Verify(sync, new TAAssertionLTL(Net(sync, "Sys"), "[] !ch")));
+        }
+
+        [Fact]
+        public void RefinementEnginesAndDeterminism()
+        {
+            string spec = "process S { state s0 init; state s1; trans s0 -> s1 { event a; } trans s1 -> s0 { event b; } }";
+            Specification good = Spec(Loop(3) + spec), bad = Spec(Loop(3, "trans p1 -> p0 { event c; }") + spec);
+            TAAssertionRefinement probe = new TAAssertionRefinement(Net(good, "P"), Net(good, "S"));
+            probe.Initialize(good);
+            foreach (string engine in probe.ModelCheckingOptions.AddimissibleBehaviors[0].VerificationEngines.Where(e => e.Contains("Antichain") || e.Contains("LU")))
+            {
+                Assert.Contains("is VALID", Verify(good, new TAAssertionRefinement(Net(good, "P"), Net(good, "S")), engine));
+                Assert.Contains("<init -> a -> c>", Verify(bad, new TAAssertionRefinement(Net(bad, "P"), Net(bad, "S")), engine));
+            }
+
+            foreach (string second in new[] { "x >= 2", "x > 1" })
+            {
+                Specification d = Spec("process D $(x) { state d0 init; state d1; state d2; trans d0 -> d1 { event a; clockguard x < 2; } " +
+                                       "trans d0 -> d2 { event a; clockguard " + second + "; } trans d1 -> d0 { event b; reset x; } trans d2 -> d0 { event b; reset x; } }");
+                Assert.Contains(second == "x >= 2" ? "is VALID" : "NOT valid", Verify(d, new TAAssertionDeterminism(Net(d, "D"))));
+            }
+        }
+    }
+}

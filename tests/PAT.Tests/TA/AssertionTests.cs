@@ -80,7 +80,7 @@ namespace PAT.Tests.TA
             Specification good = Spec(Loop(3) + spec), bad = Spec(Loop(3, "trans p1 -> p0 { event c; }") + spec);
             TAAssertionRefinement probe = new TAAssertionRefinement(Net(good, "P"), Net(good, "S"));
             probe.Initialize(good);
-            foreach (string engine in probe.ModelCheckingOptions.AddimissibleBehaviors[0].VerificationEngines.Where(e => e.Contains("Antichain") || e.Contains("LU")))
+            foreach (string engine in probe.ModelCheckingOptions.AddimissibleBehaviors[0].VerificationEngines)
             {
                 Assert.Contains("is VALID", Verify(good, new TAAssertionRefinement(Net(good, "P"), Net(good, "S")), engine));
                 Assert.Contains("<init -> a -> c>", Verify(bad, new TAAssertionRefinement(Net(bad, "P"), Net(bad, "S")), engine));

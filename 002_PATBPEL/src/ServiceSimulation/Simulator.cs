@@ -66,7 +66,7 @@ namespace PAT.BPEL.ServiceSimulation
             // The file name is the start time to a ten-thousandth of a second, so two runs write
             // to separate files unless they start within the same tick.
             string timeStamp = string.Format("{0}.txt", DateTime.Now.ToString("yyyyMMddHHmmssffff"));
-            string path = System.IO.Path.Combine(BPELConstant.SimulationOutputFilePath, timeStamp);
+            string path = System.IO.Path.Combine(OutputHandler.GetOutputDir(), timeStamp);
             FilePath = path;
             form.UpdateFileStatus(FilePath);
             Spec = spec;

@@ -5,6 +5,7 @@ using Xunit;
 
 namespace PAT.Tests.BPEL
 {
+    [Collection("Constraint")]
     public class ConstraintTests
     {
         [Fact]

@@ -1,12 +1,16 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Security;
 using System.Xml.Linq;
 using PAT.BPEL;
 using PAT.BPEL.BPELObject;
 using PAT.BPEL.BPELObject.activity;
 using PAT.BPEL.BPELParser.compiler;
 using PAT.BPEL.BPELParser.formatter;
+using PAT.BPEL.LTS;
+using PAT.BPEL.Utility;
+using PAT.Common.Classes.ModuleInterface;
 using Xunit;
 
 namespace PAT.Tests.BPEL
@@ -24,9 +28,24 @@ namespace PAT.Tests.BPEL
             return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "BPEL", name);
         }
 
+        private static void Options(bool data, Specification.SimulationType type)
+        {
+            BPELConstant.Option_IsDataAbstracted = !data;
+            BPELConstant.Option_SimulationType = type;
+        }
+
+        private static Specification Parse(string bpel, bool data, Specification.SimulationType type)
+        {
+            Options(data, type);
+            string path = Model(bpel);
+            return new Specification("<Model><Files><File Path=\"" + SecurityElement.Escape(path) + "\">"
+                + SecurityElement.Escape(File.ReadAllText(path)) + "</File></Files><Assertion></Assertion></Model>");
+        }
+
         [Fact]
         public void ProcessWithWsdlCompilesToOProcess()
         {
+            Options(true, Specification.SimulationType.Verification);
             Specification spec = new CompileOnly();
             string path = Model("Echo.bpel");
             XElement process = XElement.Parse(File.ReadAllText(path), LoadOptions.SetLineInfo);
@@ -43,6 +62,7 @@ namespace PAT.Tests.BPEL
         [Fact]
         public void SchemaViolationAndMissingImportNameTheFile()
         {
+            Options(true, Specification.SimulationType.Verification);
             Specification spec = new CompileOnly();
             LTSFormatterInfo info;
             foreach (string file in new[] { "Bad.bpel", "NoImport.bpel" })
@@ -51,6 +71,37 @@ namespace PAT.Tests.BPEL
                 BPELParsingException e = Assert.Throws<BPELParsingException>(() => spec.Compile(path, File.ReadAllText(path), out info));
                 Assert.Contains(file, e.Message);
             }
+        }
+
+        /// <summary>
+        /// Shop (sequence, assign, if, while, receive/reply, invoke, pick, flow with a link) compiles,
+        /// and Verify passes, with and without data. With data, the receive waits for a request after
+        /// the variables' initialisation; the abstract LTS steps as the activities say.
+        /// </summary>
+        [Fact]
+        public void ProcessCompilesBothWaysAndSteps()
+        {
+            Specification withData = Parse("Shop.bpel", true, Specification.SimulationType.Verification);
+            ConfigurationBase d = withData.SimulationInitialization("'Shop'");
+            ConfigurationBase[] init = d.MakeOneMove().ToArray();
+            Assert.Equal(new[] { "τ" }, init.Select(n => n.Event));
+            Assert.Empty(init[0].MakeOneMove());
+
+            Specification spec = Parse("Shop.bpel", false, Specification.SimulationType.Verification);
+            ConfigurationBase c = spec.SimulationInitialization("'Shop'");
+            string[][] expected =
+            {
+                new[] { "receive_echo" }, new[] { "τ" }, new[] { "τ", "τ" }, new[] { "invoke_buy" },
+                new[] { "onMessage_stop", "onMessage_more" }, new[] { "τ" }, new[] { "τ", "τ" }, new[] { "τ" },
+                new[] { "reply_echo" }, new string[0]
+            };
+            foreach (string[] events in expected)
+            {
+                ConfigurationBase[] next = c.MakeOneMove().ToArray();
+                Assert.Equal(events, next.Select(n => n.Event));
+                if (next.Length > 0) c = next[0];
+            }
+            Assert.IsType<Skip>(((VerificationConfiguration)c).BpelProcess);
         }
     }
 }

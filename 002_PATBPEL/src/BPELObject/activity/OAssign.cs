@@ -72,11 +72,11 @@ namespace PAT.BPEL.BPELObject.activity
         }
 
         /// <summary>
-        /// A literal value, held as XML text.
+        /// A literal value: the literal element's first node.
         /// </summary>
         public class Literal : OBase, RValue
         {
-            public String xmlLiteral;
+            public XNode xmlLiteral;
 
             public Literal(OProcess owner)
                 : base(owner)
@@ -85,7 +85,7 @@ namespace PAT.BPEL.BPELObject.activity
 
             public XNode getLiteral()
             {
-                return XElement.Parse(xmlLiteral);
+                return xmlLiteral;
             }
 
             public override BProcess ToLTSFormat(LTSFormatterInfo info)

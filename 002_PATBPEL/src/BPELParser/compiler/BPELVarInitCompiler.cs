@@ -60,7 +60,7 @@ namespace PAT.BPEL.BPELParser.compiler
                 };
             }
             if (from.getAsExpression() != null && from.getAsExpression().getExpression() != null)
-                return new OAssign.Expression(owner, _context.compileExpr(from.getAsExpression()));
+                return new OAssign.Expression(owner) { expression = _context.compileExpr(from.getAsExpression()) };
             throw new CompilationException(__cmsgs.errUnkownFromSpec().setSource(from));
         }
     }

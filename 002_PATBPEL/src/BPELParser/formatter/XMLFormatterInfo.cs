@@ -11,6 +11,7 @@ namespace PAT.BPEL.BPELParser.formatter
     /// </summary>
     public class XMLFormatterInfo
     {
+        /// <summary>Callers ask for WSDL; with data abstracted there is none to write.</summary>
         public bool withWSDL;
         /// <summary>Leaves out the extension attributes only the LTS form carries.</summary>
         public bool HideLTSAddition;
@@ -30,7 +31,7 @@ namespace PAT.BPEL.BPELParser.formatter
 
         public XMLFormatterInfo(bool withWSDL, bool hideLTSAddition)
         {
-            this.withWSDL = withWSDL;
+            this.withWSDL = withWSDL && !Specification.IsDataAbstracted;
             this.HideLTSAddition = hideLTSAddition;
         }
 

@@ -15,6 +15,15 @@ namespace PAT.BPEL.BPELParser.utility
         {
         }
 
+        /// <summary>
+        /// Like get: a missing key gives default(V), as the callers' null checks expect.
+        /// </summary>
+        public new V this[K key]
+        {
+            get { return get(key); }
+            set { base[key] = value; }
+        }
+
         public V get(K key)
         {
             V value;

@@ -9,6 +9,7 @@ using PAT.BPEL.BPELObject.activity;
 using PAT.BPEL.BPELParser.compiler;
 using PAT.BPEL.BPELParser.formatter;
 using PAT.BPEL.LTS;
+using PAT.BPEL.Synthesis;
 using PAT.BPEL.Utility;
 using PAT.Common.Classes.ModuleInterface;
 using Xunit;
@@ -102,6 +103,30 @@ namespace PAT.Tests.BPEL
                 if (next.Length > 0) c = next[0];
             }
             Assert.IsType<Skip>(((VerificationConfiguration)c).BpelProcess);
+        }
+
+        /// <summary>
+        /// In synthesis the tagged receive is the initial step and is taken with the step after
+        /// it; the reply of that tag is a good state.
+        /// </summary>
+        [Fact]
+        public void SynthesisStepsToTheGoodStateAtTheReply()
+        {
+            Specification spec = Parse("Shop.bpel", false, Specification.SimulationType.Synthesis);
+            Assert.Equal(new[] { "'Shop'.r" }, spec.GetProcessNames());
+            ConfigurationBase c = spec.SimulationInitialization("'Shop'.r");
+            string[][] expected =
+            {
+                new[] { "τ" }, new[] { "τ", "τ" }, new[] { "invoke_buy" }, new[] { "onMessage_stop", "onMessage_more" },
+                new[] { "τ" }, new[] { "τ", "τ" }, new[] { "τ" }, new[] { "reply_echo" }, new string[0]
+            };
+            foreach (string[] events in expected)
+            {
+                ConfigurationBase[] next = c.MakeOneMove().ToArray();
+                Assert.Equal(events, next.Select(n => n.Event));
+                if (next.Length > 0) c = next[0];
+            }
+            Assert.IsType<GoodState>(((SynthesizeConfiguration)c).BpelProcess);
         }
     }
 }

@@ -290,7 +290,7 @@ namespace PAT.TA.LTS
                     throw p.Error("The definition of " + name + " refers to itself", at);
                 }
                 open.Add(name);
-                Parser body = new Parser(definition, "the definition of " + name, this);
+                Parser body = new Parser(definition, "the declaration", this);
                 Composition(body, into, open);
                 body.ExpectEnd();
                 open.Remove(name);

@@ -313,15 +313,14 @@ namespace PAT.TA.LTS
         private AssertionDef ReadAssertion(Parser p, Token directive)
         {
             AssertionDef def = new AssertionDef { Process = p.Position, At = p.Peek };
-            int depth = 0;
-            while (depth > 0 || Array.IndexOf(AssertionKinds, p.Peek.Text) < 0)
+            p.Ident();
+            if (p.Accept("("))
             {
-                if (p.AtEnd || p.Is(";"))
-                {
-                    throw p.Error("An assertion (" + string.Join(", ", AssertionKinds) + ") expected");
-                }
-                depth += p.Is("(") ? 1 : p.Is(")") ? -1 : 0;
-                p.Next();
+                Balanced(p, "(", ")");
+            }
+            if (Array.IndexOf(AssertionKinds, p.Peek.Text) < 0)
+            {
+                throw p.Error("An assertion (" + string.Join(", ", AssertionKinds) + ") expected");
             }
             def.Kind = p.Next().Text;
             if (def.Kind == "|=")

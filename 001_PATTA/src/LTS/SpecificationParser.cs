@@ -168,7 +168,7 @@ namespace PAT.TA.LTS
         {
             if (Peek.Kind != "id")
             {
-                throw Error("a name expected, not '" + Peek.Text + "'");
+                throw Error("A name expected, not '" + Peek.Text + "'");
             }
             return Next().Text;
         }
@@ -177,7 +177,7 @@ namespace PAT.TA.LTS
         {
             if (!AtEnd)
             {
-                throw Error("unexpected '" + Peek.Text + "'");
+                throw Error("Unexpected '" + Peek.Text + "'");
             }
         }
 

@@ -376,7 +376,7 @@ namespace PAT.TA.LTS
             }
         }
 
-        /// <summary>Creates the assertion of one #assert (SpecificationAssertions.cs).</summary>
+        /// <summary>Creates the assertion of one #assert (SpecificationAssertions.cs); null if its class is out of the build.</summary>
         partial void CreateAssertion(string kind, TimedAutomata process, TimedAutomata target, string argument, ref AssertionBase assertion);
 
         private static void Guard(string assertion, Action action)

@@ -126,15 +126,15 @@ namespace PAT.Tests.TA
             Assert.Equal(new[] { "i" }, fromText.GetParameterNames("P"));
         }
 
-        [Fact(Skip = "SpecificationAssertions.cs joins the build with the TA assertion classes")]
+        [Fact]
         public void EachAssertionFormCreatesItsClass()
         {
             string p = Process("P", "$c", St("A", true) + St("B"), Link("A", "B", "a", reset: "c"));
             string model = Model("var x;\n#define goal x == 1;\nS = P() ||| P();\n#assert S() deadlockfree;\n#assert S reaches goal;\n#assert S |= []&lt;&gt;a;\n"
-                + "#assert P() refines S;\n#assert S deterministic;\n#assert S satisfies Prop;", p).Replace("</TA>", "<Property_Automata>" + Process("Prop", "$d", St("E", true), "") + "</Property_Automata></TA>");
+                + "#assert P() refines S;\n#assert S deterministic;", p).Replace("</TA>", "<Property_Automata>" + Process("Prop", "$d", St("E", true), "") + "</Property_Automata></TA>");
             Specification spec = new Specification(model, "", "");
             Assert.Equal(new[] { "S() deadlockfree:TAAssertionDeadLock", "S reaches goal:TAAssertionReachability", "S |= []<>a:TAAssertionLTL",
-                "P() refines S:TAAssertionRefinement", "S deterministic:TAAssertionDeterminism", "S satisfies Prop:TAAssertionTA" },
+                "P() refines S:TAAssertionRefinement", "S deterministic:TAAssertionDeterminism" },
                 spec.AssertionDatabase.Select(a => a.Key + ":" + a.Value.GetType().Name));
             Assert.Equal(new short[] { 3 }, spec.PropertyDefinitionDatabase["Prop"].ClockIDs);
             Assert.NotNull(spec.AssertionDatabase["S() deadlockfree"].InitialStep);

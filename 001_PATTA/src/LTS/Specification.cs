@@ -259,7 +259,7 @@ namespace PAT.TA.LTS
             short nextClock = 1;
             foreach (Instance instance in instances)
             {
-                string key = instance.Process.Name + "(" + Ultility.PPStringList(instance.Args) + ")";
+                string key = instance.Process.Name + "(" + PAT.Common.Classes.Ultility.Ultility.PPStringList(instance.Args) + ")";
                 int count;
                 keys.TryGetValue(key, out count);
                 keys[key] = count + 1;

@@ -148,6 +148,13 @@ namespace PAT.TA.Assertions.EvolutionaryAbstraction
             this.ComponentModel = this.GetModel();
         }
         /// <summary>
+        /// A blank encoding of the same kind over the reference model.
+        /// </summary>
+        protected virtual TAChromosomeEncoding NewEncoding()
+        {
+            return new TAChromosomeEncoding(ReferenceModel);
+        }
+        /// <summary>
         /// Trivial solution
         /// </summary>
         public void SetTrivial()
@@ -225,8 +232,8 @@ namespace PAT.TA.Assertions.EvolutionaryAbstraction
             //Go horizontaly
             List<ChromosomeEncoding> toReturn = new List<ChromosomeEncoding>(2);
             //Define two children
-            TAChromosomeEncoding son1 = new TAChromosomeEncoding(ReferenceModel);
-            TAChromosomeEncoding son2 = new TAChromosomeEncoding(ReferenceModel);
+            TAChromosomeEncoding son1 = NewEncoding();
+            TAChromosomeEncoding son2 = NewEncoding();
             // Children share the parent's counterexample list, not a copy.
             son1.CounterexampleList = CounterexampleList;
             son2.CounterexampleList = CounterexampleList;
@@ -399,7 +406,7 @@ namespace PAT.TA.Assertions.EvolutionaryAbstraction
                 }
                 if (s1.IsError)
                 {
-                    s2.IsAccepted=true;
+                    s2.IsError=true;
                 }
                 states.Add(s2);
             }
@@ -564,7 +571,7 @@ namespace PAT.TA.Assertions.EvolutionaryAbstraction
         {
             // Random candidate: each reference state gets colour 0 or 1, with state 0 fixed to 0.
             // Every reference transition is then copied between the colours of its ends.
-            TAChromosomeEncoding code = new TAChromosomeEncoding(this.ReferenceModel);
+            TAChromosomeEncoding code = NewEncoding();
             int mod = 2;
             Random rand = new Random();
 

@@ -80,7 +80,8 @@ namespace PAT.TA.Ultility.Examples
 
         /// <summary>
         /// Lynch and Shavit's protocol: Lamport's fast mutual exclusion on x and y where the wait
-        /// for the others is a delay of more than Delta = 2; every step takes at most delta = 1.
+        /// for the others is a delay of more than Delta = 2; every step, the critical section too,
+        /// takes at most delta = 1.
         /// </summary>
         public static string LynchShavit(int n)
         {
@@ -98,16 +99,16 @@ namespace PAT.TA.Ultility.Examples
                 sb.AppendLine("  state " + s + " inv(c <= delta);");
             }
             sb.AppendLine("  state delay;");
-            sb.AppendLine("  state crit;");
+            sb.AppendLine("  state crit inv(c <= delta);");
             sb.AppendLine("  trans idle -> setx { reset c; }");
             sb.AppendLine("  trans setx -> testy { program { x = i; } reset c; }");
             sb.AppendLine("  trans testy -> setx { guard y != 0; reset c; }");
             sb.AppendLine("  trans testy -> sety { guard y == 0; reset c; }");
             sb.AppendLine("  trans sety -> testx { program { y = i; } reset c; }");
-            sb.AppendLine("  trans testx -> crit { event enter; guard x == i; program { cs = cs + 1; } }");
+            sb.AppendLine("  trans testx -> crit { event enter; guard x == i; program { cs = cs + 1; } reset c; }");
             sb.AppendLine("  trans testx -> delay { guard x != i; reset c; }");
             sb.AppendLine("  trans delay -> recheck { clockguard c > Delta; reset c; }");
-            sb.AppendLine("  trans recheck -> crit { event enter; guard y == i; program { cs = cs + 1; } }");
+            sb.AppendLine("  trans recheck -> crit { event enter; guard y == i; program { cs = cs + 1; } reset c; }");
             sb.AppendLine("  trans recheck -> idle { guard y != i; }");
             sb.AppendLine("  trans crit -> idle { event exit; program { cs = cs - 1; y = 0; } }");
             sb.AppendLine("}");
@@ -165,6 +166,7 @@ namespace PAT.TA.Ultility.Examples
             sb.AppendLine("  trans retry -> retry { event cd[i]?; reset x; }");
             sb.AppendLine("}");
             sb.AppendLine("System = Bus() ||| (||| i:{0..N-1}@Station(i));");
+            sb.AppendLine("#assert System deadlockfree;");
             sb.AppendLine("#define collision collided == 1;");
             sb.AppendLine("#assert System reaches collision;");
             return sb.ToString();

@@ -12,7 +12,7 @@ namespace PAT.Common
         public const string BoxSorterUnit = "Box sorter unit: a conveyor belt carries boxes past a sensor and a piston sorts them by colour, under timing constraints. The size is not used.";
         public const string TwoDoors = "Two doors: a room with two doors where at most one door may be open, with timed opening and closing. The size is not used.";
         public const string Lynch_mahata_TA = "Lynch and Shavit's mutual exclusion protocol with timing. The size is the number of processes.";
-        public const string TTAProtocal_TA = "Time-triggered architecture: nodes send in fixed slots of a round and must agree on the membership. The size is the number of nodes.";
+        public const string TTAProtocal_TA = "Time-triggered architecture: nodes send in fixed slots of a round, one node at a time. The size is the number of nodes.";
 
         public const string TravelBookingService = "Travel booking: a composite service books a flight and a hotel through partner services and replies to the customer; the response time it must meet is synthesised as a constraint over the partners' response times.";
         public const string StockMarketIndicesService = "Stock market indices: a composite service asks partner services for index values and replies with them; the response-time constraint over the partners is synthesised.";

@@ -3,21 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 using PAT.Common.Classes.Expressions.ExpressionClass;
 using PAT.Common.Classes.Ultility;
+using PAT.TA;
 using PAT.TA.LTS;
 using PAT.TA.Ultility.Examples;
 using Xunit;
-
-namespace PAT.TA.Ultility.Examples
-{
-    // Only so that ExamplesForBDD.cs compiles here; its textual models are not used.
-    static class NewLangExamplesForBDD
-    {
-        public static string FDDIProtocol(int n, bool small) { throw new NotImplementedException(); }
-        public static string Fischer(int n, int a, int b) { throw new NotImplementedException(); }
-        public static string LynchShavit(int n) { throw new NotImplementedException(); }
-        public static string CSMACD(int n, int sigma, int lambda) { throw new NotImplementedException(); }
-    }
-}
 
 namespace PAT.Tests.TA
 {
@@ -93,17 +82,22 @@ namespace PAT.Tests.TA
         [Fact]
         public void TemplatesParse()
         {
-            string p = Process("P", "", St("State 1", true) + St("State 2"), Link("State 1", "State 2", "a"));
-            string q = Process("Q", "", St("State 1", true), Link("State 1", "State 1", "b", program: "x = x + 1;"));
-            Specification reach = new Specification(Model("var x = 0;\nSystem = P() ||| Q();\n#define goal x == 10;\n#assert System() reaches goal;", p + q, "LTS"), "", "");
+            ModuleFacade facade = new ModuleFacade();
+            Specification deadlock = new Specification(facade.GetTemplateModel("Deadlock Checking"), "", "");
+            Assert.Equal(new[] { "System() deadlockfree:TAAssertionDeadLock" }, deadlock.AssertionDatabase.Select(a => a.Key + ":" + a.Value.GetType().Name));
+            Assert.Equal("P().State 1*[] P().State 2[] | State 1>State 2:Event a/&", Dump(Net(deadlock, "System").ListOfAutomata[0]));
+            Specification ltl = new Specification(facade.GetTemplateModel("LTL Checking"), "", "");
+            Assert.Equal("System() |= []<>b", ltl.AssertionDatabase.Values.Single().ToString());
+
+            Specification reach = new Specification(facade.GetTemplateModel("Reachability Checking"), "", "");
             Assert.Equal("x == 10", reach.DeclarationDatabase["goal"].ToString());
             Assert.Equal(new[] { "System", "P", "Q" }, reach.GetProcessNames());
+            Assert.Equal("System() reaches goal", reach.AssertionDatabase.Values.Single().ToString());
             TimedAutomata system = Net(reach, "System");
-            Assert.Equal("System", system.Name);
             Assert.Equal("State 1>State 1:Event b/{x = x + 1}&", Dump(system.ListOfAutomata[1]).Split('|')[1].Trim());
             Assert.Empty(system.ClockMapping);
 
-            Specification empty = new Specification(Model("", Process("P1", "", St("State 1", true), "")).Replace("<Links></Links>", "<Links />"), "", "");
+            Specification empty = new Specification(facade.GetTemplateModel("Refinement Checking"), "", "");
             Assert.Empty(empty.AssertionDatabase);
             Assert.Equal(new[] { "P1" }, empty.GetProcessNames());
         }

@@ -323,9 +323,9 @@ namespace PAT.TA.LTS
                 string index = p.Ident();
                 p.Expect(":");
                 p.Expect("{");
-                int low = p.IntConstant();
+                int low = p.IntValue();
                 p.Expect("..");
-                int high = p.IntConstant();
+                int high = p.IntValue();
                 p.Expect("}");
                 p.Expect("@");
                 int body = p.Position;

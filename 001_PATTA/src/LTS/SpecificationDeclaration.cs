@@ -62,7 +62,7 @@ namespace PAT.TA.LTS
                     int size = 0;
                     if (p.Accept("["))
                     {
-                        size = p.IntConstant();
+                        size = p.IntValue();
                         p.Expect("]");
                     }
                     Channels.Add(channel, size);
@@ -133,16 +133,16 @@ namespace PAT.TA.LTS
             int size = -1;
             if (p.Accept("["))
             {
-                size = p.IntConstant();
+                size = p.IntValue();
                 p.Expect("]");
             }
             ExpressionValue initial = new IntConstant(0);
             if (p.Accept(":"))
             {
                 p.Expect("{");
-                int low = p.IntConstant();
+                int low = p.IntValue();
                 p.Expect("..");
-                int high = p.IntConstant();
+                int high = p.IntValue();
                 p.Expect("}");
                 if (SpecValuation.VariableRanges == null)
                 {

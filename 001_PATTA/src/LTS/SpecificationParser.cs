@@ -335,7 +335,7 @@ namespace PAT.TA.LTS
             return value;
         }
 
-        public int IntConstant()
+        public int IntValue()
         {
             Token at = Peek;
             IntConstant value = Constant() as IntConstant;

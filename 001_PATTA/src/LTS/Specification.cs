@@ -259,7 +259,7 @@ namespace PAT.TA.LTS
             short nextClock = 1;
             foreach (Instance instance in instances)
             {
-                string key = instance.Process.Name + "(" + Ultility.PPStringList(instance.Args) + ")";
+                string key = instance.Process.Name + "(" + PAT.Common.Classes.Ultility.Ultility.PPStringList(instance.Args) + ")";
                 int count;
                 keys.TryGetValue(key, out count);
                 keys[key] = count + 1;
@@ -290,7 +290,7 @@ namespace PAT.TA.LTS
                     throw p.Error("The definition of " + name + " refers to itself", at);
                 }
                 open.Add(name);
-                Parser body = new Parser(definition, "the definition of " + name, this);
+                Parser body = new Parser(definition, "the declaration", this);
                 Composition(body, into, open);
                 body.ExpectEnd();
                 open.Remove(name);
@@ -323,9 +323,9 @@ namespace PAT.TA.LTS
                 string index = p.Ident();
                 p.Expect(":");
                 p.Expect("{");
-                int low = p.IntConstant();
+                int low = p.IntValue();
                 p.Expect("..");
-                int high = p.IntConstant();
+                int high = p.IntValue();
                 p.Expect("}");
                 p.Expect("@");
                 int body = p.Position;

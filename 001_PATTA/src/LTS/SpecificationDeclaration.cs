@@ -62,7 +62,7 @@ namespace PAT.TA.LTS
                     int size = 0;
                     if (p.Accept("["))
                     {
-                        size = p.IntConstant();
+                        size = p.IntValue();
                         p.Expect("]");
                     }
                     Channels.Add(channel, size);
@@ -133,16 +133,16 @@ namespace PAT.TA.LTS
             int size = -1;
             if (p.Accept("["))
             {
-                size = p.IntConstant();
+                size = p.IntValue();
                 p.Expect("]");
             }
             ExpressionValue initial = new IntConstant(0);
             if (p.Accept(":"))
             {
                 p.Expect("{");
-                int low = p.IntConstant();
+                int low = p.IntValue();
                 p.Expect("..");
-                int high = p.IntConstant();
+                int high = p.IntValue();
                 p.Expect("}");
                 if (SpecValuation.VariableRanges == null)
                 {
@@ -313,15 +313,14 @@ namespace PAT.TA.LTS
         private AssertionDef ReadAssertion(Parser p, Token directive)
         {
             AssertionDef def = new AssertionDef { Process = p.Position, At = p.Peek };
-            int depth = 0;
-            while (depth > 0 || Array.IndexOf(AssertionKinds, p.Peek.Text) < 0)
+            p.Ident();
+            if (p.Accept("("))
             {
-                if (p.AtEnd || p.Is(";"))
-                {
-                    throw p.Error("An assertion (" + string.Join(", ", AssertionKinds) + ") expected");
-                }
-                depth += p.Is("(") ? 1 : p.Is(")") ? -1 : 0;
-                p.Next();
+                Balanced(p, "(", ")");
+            }
+            if (Array.IndexOf(AssertionKinds, p.Peek.Text) < 0)
+            {
+                throw p.Error("An assertion (" + string.Join(", ", AssertionKinds) + ") expected");
             }
             def.Kind = p.Next().Text;
             if (def.Kind == "|=")
@@ -377,7 +376,7 @@ namespace PAT.TA.LTS
             }
         }
 
-        /// <summary>Creates the assertion of one #assert (SpecificationAssertions.cs).</summary>
+        /// <summary>Creates the assertion of one #assert (SpecificationAssertions.cs); null if its class is out of the build.</summary>
         partial void CreateAssertion(string kind, TimedAutomata process, TimedAutomata target, string argument, ref AssertionBase assertion);
 
         private static void Guard(string assertion, Action action)

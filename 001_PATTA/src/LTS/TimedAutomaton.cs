@@ -54,18 +54,21 @@ namespace PAT.TA.LTS
 
         /// <summary>
         /// The distinct event IDs of the transitions, in order of first use.
+        /// Built aside and then published, since the genetic threads rebuild it on shared automata.
         /// </summary>
         public void GetEventList()
         {
-            eventList = new List<string>();
+            List<string> events = new List<string>();
             foreach (Transition transition in Transitions)
             {
                 string id = transition.Event.GetID();
-                if (!eventList.Contains(id))
+                if (!events.Contains(id))
                 {
-                    eventList.Add(id);
+                    events.Add(id);
                 }
             }
+
+            eventList = events;
         }
 
         /// <summary>

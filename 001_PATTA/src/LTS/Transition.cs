@@ -110,7 +110,7 @@ namespace PAT.TA.LTS
                 }
             }
 
-            if (ResetClockIDs != null)
+            if (ResetClockIDs != null && ResetClockIDs.Length > 0)
             {
                 sb.Append("/" + string.Join(",", ResetClockIDs));
             }

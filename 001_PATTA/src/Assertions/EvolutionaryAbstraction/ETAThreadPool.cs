@@ -1,0 +1,61 @@
+using System.Collections.Generic;
+using System.Threading;
+
+namespace PAT.TA.Assertions.EvolutionaryAbstraction
+{
+    /// <summary>
+    /// Runs each added ETAThread on its own thread. The first run that ends without being
+    /// cancelled finishes the job and cancels the others.
+    /// </summary>
+    public class ETAThreadPool
+    {
+        private readonly List<ETAThread> jobs = new List<ETAThread>();
+        private readonly List<Thread> threads = new List<Thread>();
+        private volatile bool jobFinished;
+
+        public bool JobFinished
+        {
+            get { return jobFinished; }
+        }
+
+        public void AddThread(ETAThread thread)
+        {
+            thread.ReturnAction += ThreadReturned;
+            Thread worker = new Thread(thread.InternalStart);
+            lock (jobs)
+            {
+                jobs.Add(thread);
+                threads.Add(worker);
+            }
+            worker.Start();
+        }
+
+        private void ThreadReturned(ETAThread thread)
+        {
+            if (!thread.CancelRequested)
+            {
+                jobFinished = true;
+                StopAllThreads();
+            }
+        }
+
+        public void StopAllThreads()
+        {
+            lock (jobs)
+            {
+                foreach (ETAThread job in jobs)
+                {
+                    job.CancelRequested = true;
+                }
+            }
+        }
+
+        public void WaitForAllDone()
+        {
+            foreach (Thread worker in threads.ToArray())
+            {
+                worker.Join();
+            }
+        }
+    }
+}

@@ -5,6 +5,9 @@ namespace PAT.TA.LTS
 {
     public partial class Specification
     {
+        /// <summary>TAAssertionTA (SpecificationPropertyAssertion.cs).</summary>
+        partial void CreatePropertyAssertion(TimedAutomata process, string property, ref AssertionBase assertion);
+
         partial void CreateAssertion(string kind, TimedAutomata process, TimedAutomata target, string argument, ref AssertionBase assertion)
         {
             switch (kind)
@@ -25,7 +28,7 @@ namespace PAT.TA.LTS
                     assertion = new TAAssertionDeterminism(process);
                     break;
                 case "satisfies":
-                    assertion = new TAAssertionTA(process, PropertyDefinitionDatabase[argument], 0);
+                    CreatePropertyAssertion(process, argument, ref assertion);
                     break;
             }
         }

@@ -168,7 +168,7 @@ namespace PAT.TA.LTS
         {
             if (Peek.Kind != "id")
             {
-                throw Error("a name expected, not '" + Peek.Text + "'");
+                throw Error("A name expected, not '" + Peek.Text + "'");
             }
             return Next().Text;
         }
@@ -177,7 +177,7 @@ namespace PAT.TA.LTS
         {
             if (!AtEnd)
             {
-                throw Error("unexpected '" + Peek.Text + "'");
+                throw Error("Unexpected '" + Peek.Text + "'");
             }
         }
 
@@ -335,7 +335,7 @@ namespace PAT.TA.LTS
             return value;
         }
 
-        public int IntConstant()
+        public int IntValue()
         {
             Token at = Peek;
             IntConstant value = Constant() as IntConstant;

@@ -5,7 +5,7 @@ namespace PAT.TA.LTS
 {
     public partial class Specification
     {
-        /// <summary>TAAssertionTA (SpecificationPropertyAssertion.cs, out of the build until TAAssertionTA joins).</summary>
+        /// <summary>TAAssertionTA (SpecificationPropertyAssertion.cs).</summary>
         partial void CreatePropertyAssertion(TimedAutomata process, string property, ref AssertionBase assertion);
 
         partial void CreateAssertion(string kind, TimedAutomata process, TimedAutomata target, string argument, ref AssertionBase assertion)

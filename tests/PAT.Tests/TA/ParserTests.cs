@@ -67,8 +67,8 @@ namespace PAT.Tests.TA
             Assert.Equal("Gate(), Train(0), Train(1)", string.Join(", ", railways.ListOfAutomata.Select(a => a.Name + "(" + Ultility.PPStringList(a.Args) + ")")));
             string train1 = Dump(railways.ListOfAutomata[2]);
             Assert.Contains("Train(1).Appr[3LessThanOrEqualTo80]", train1);
-            Assert.Contains("Appr>Stop:ChannelInputEvent stop[1]<3LessThanOrEqualTo40>/&3LessThanOrEqualTo40", train1);
-            Assert.Contains("Occ>Free:ChannelInputEvent leave[1][queue[0] == 1]/{queue[0] = queue[1]; count = count - 1}&", Dump(railways.ListOfAutomata[0]));
+            Assert.Contains("Appr>Stop:ChannelInputEvent stop[1]<3LessThanOrEqualTo40>&3LessThanOrEqualTo40", train1);
+            Assert.Contains("Occ>Free:ChannelInputEvent leave[1][queue[0] == 1]{queue[0] = queue[1]; count = count - 1}&", Dump(railways.ListOfAutomata[0]));
             Assert.Equal("[0,0]", rail.SpecValuation.Variables["queue"].ToString());
             Assert.Equal(new[] { 0, 2 }, rail.SpecValuation.VariableRanges["count"]);
             Assert.Equal(new[] { "appr", "go", "leave", "stop" }, rail.GetChannelNames());
@@ -85,7 +85,7 @@ namespace PAT.Tests.TA
             ModuleFacade facade = new ModuleFacade();
             Specification deadlock = new Specification(facade.GetTemplateModel("Deadlock Checking"), "", "");
             Assert.Equal(new[] { "System() deadlockfree:TAAssertionDeadLock" }, deadlock.AssertionDatabase.Select(a => a.Key + ":" + a.Value.GetType().Name));
-            Assert.Equal("P().State 1*[] P().State 2[] | State 1>State 2:Event a/&", Dump(Net(deadlock, "System").ListOfAutomata[0]));
+            Assert.Equal("P().State 1*[] P().State 2[] | State 1>State 2:Event a&", Dump(Net(deadlock, "System").ListOfAutomata[0]));
             Specification ltl = new Specification(facade.GetTemplateModel("LTL Checking"), "", "");
             Assert.Equal("System() |= []<>b", ltl.AssertionDatabase.Values.Single().ToString());
 
@@ -94,7 +94,7 @@ namespace PAT.Tests.TA
             Assert.Equal(new[] { "System", "P", "Q" }, reach.GetProcessNames());
             Assert.Equal("System() reaches goal", reach.AssertionDatabase.Values.Single().ToString());
             TimedAutomata system = Net(reach, "System");
-            Assert.Equal("State 1>State 1:Event b/{x = x + 1}&", Dump(system.ListOfAutomata[1]).Split('|')[1].Trim());
+            Assert.Equal("State 1>State 1:Event b{x = x + 1}&", Dump(system.ListOfAutomata[1]).Split('|')[1].Trim());
             Assert.Empty(system.ClockMapping);
 
             Specification empty = new Specification(facade.GetTemplateModel("Refinement Checking"), "", "");
@@ -114,7 +114,7 @@ namespace PAT.Tests.TA
             Specification fromText = new Specification(Model(head + text + "S = (P(1) || P(0));", ""), "", "");
             TimedAutomata a = Net(fromXml, "S"), b = Net(fromText, "S");
             Assert.Equal(a.ListOfAutomata.Select(Dump), b.ListOfAutomata.Select(Dump));
-            Assert.Equal("P(1).s0*[1LessThanOrEqualTo5&2LessThan2] P(1).s1[] | s0>s1:ChannelOutputEvent ch[1][x != 1]<1GreaterThanOrEqualTo2><2Equals1>/1,2{var t = x; a[1] = t; x = x + 1}&1GreaterThanOrEqualTo2&2Equals1 s1>s0:Event go/&",
+            Assert.Equal("P(1).s0*[1LessThanOrEqualTo5&2LessThan2] P(1).s1[] | s0>s1:ChannelOutputEvent ch[1][x != 1]<1GreaterThanOrEqualTo2><2Equals1>/1,2{var t = x; a[1] = t; x = x + 1}&1GreaterThanOrEqualTo2&2Equals1 s1>s0:Event go&",
                 Dump(b.ListOfAutomata[0]));
             Assert.True(b.ListOfAutomata[0].Transitions[0].HasLocalVar);
             Assert.Equal(new[] { "i" }, fromText.GetParameterNames("P"));

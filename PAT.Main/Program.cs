@@ -163,8 +163,17 @@ namespace PAT.Main
             assertion.SelectedEngineName = engine;
             try
             {
-                assertion.RunVerification();
-                return assertion.GetResultString();
+                TextWriter output = Console.Out;
+                Console.SetOut(TextWriter.Null);
+                try
+                {
+                    assertion.RunVerification();
+                }
+                finally
+                {
+                    Console.SetOut(output);
+                }
+                return assertion.GetResultString() + assertion.GetStatisticsString();
             }
             catch (Exception e)
             {

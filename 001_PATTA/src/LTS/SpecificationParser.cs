@@ -303,7 +303,7 @@ namespace PAT.TA.LTS
         {
             if (!Locals.Contains(id) && !spec.SpecValuation.Variables.ContainsKey(id))
             {
-                throw Error("Unknown variable or constant '" + id + "'", at);
+                throw Error((ClocksAllowed ? "Unknown clock '" : "Unknown variable or constant '") + id + "'", at);
             }
         }
 

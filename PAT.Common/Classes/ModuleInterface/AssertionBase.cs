@@ -42,7 +42,7 @@ namespace PAT.Common.Classes.ModuleInterface
 
     /// <summary>
     /// An assertion of a model. The host calls Initialize, picks one of the engines that
-    /// ModelCheckingOptions offers, calls RunVerification and shows GetResultString.
+    /// ModelCheckingOptions offers, calls RunVerification and shows GetResultString and GetStatisticsString.
     /// </summary>
     public abstract class AssertionBase
     {
@@ -96,6 +96,13 @@ namespace PAT.Common.Classes.ModuleInterface
             sb.AppendLine("********Verification Setting********");
             sb.AppendLine("Engine: " + SelectedEngineName);
             sb.AppendLine();
+            return sb.ToString();
+        }
+
+        /// <summary>Shown by the host after GetResultString, which overrides leave without statistics.</summary>
+        public string GetStatisticsString()
+        {
+            StringBuilder sb = new StringBuilder();
             sb.AppendLine("********Verification Statistics********");
             sb.AppendLine("Visited States:" + VerificationOutput.NoOfStates);
             sb.AppendLine("Total Transitions:" + VerificationOutput.Transitions);

@@ -46,6 +46,11 @@ namespace PAT.BPEL
             return Process.MoveOneStep(eStep);
         }
 
+        public override void Execute()
+        {
+            Process.Execute();
+        }
+
         public override BProcess SetTimer(byte newTimerID, ClockInfo clocks)
         {
             return Process.SetTimer(newTimerID, clocks);

@@ -49,6 +49,7 @@ namespace PAT.BPEL.Assertions
             BPELValuation intitialValuation = currentSpec.SpecValuation.GetBPELClone() as BPELValuation;
             // The exploration starts from the "init" step label with a fresh response time delay.
             InitialStep = new SynthesizeConfiguration((BProcess)this.Process, "init", null, intitialValuation, false, null, new ResponseTimeDelay(), false); 
+            ((SynthesizeConfiguration)InitialStep).Initialize(new HashSet<string>(), currentSpec);
             MustAbstract = Process.MustBeAbstracted();
 
             // Runs last because the base initialisation relies on the initial step and the

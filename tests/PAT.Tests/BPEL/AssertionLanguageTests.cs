@@ -4,6 +4,7 @@ using Xunit;
 
 namespace PAT.Tests.BPEL
 {
+    [Collection("Constraint")]
     public class AssertionLanguageTests
     {
         static Specification Parse(string assertion)

@@ -16,6 +16,7 @@ using Xunit;
 
 namespace PAT.Tests.BPEL
 {
+    [Collection("Constraint")]
     public class CompileTests
     {
         private class CompileOnly : Specification

@@ -1,0 +1,77 @@
+using System;
+using System.Configuration;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Web.Services.Description;
+using PAT.BPEL;
+using PAT.BPEL.Utility;
+using PAT.Common.Classes.ModuleInterface;
+using PAT.Common.Ultility.ConfigSettings;
+using Xunit;
+using SimulationType = PAT.BPEL.Specification.SimulationType;
+
+namespace PAT.Tests.BPEL
+{
+    [Collection("Constraint")]
+    public class ExampleTests
+    {
+        // Mono: the first WSDL read in a test's AppDomain puts in a configuration system that has
+        // lost the test assembly's appSettings (the stipulated response times); put the client one back.
+        static ExampleTests()
+        {
+            ServiceDescription.Read(Path.Combine(BPELConstant.BPELExamplePath, "Assignment", "Assignment.wsdl"));
+            Type client = typeof(ConfigurationManager).Assembly.GetType("System.Configuration.ClientConfigurationSystem");
+            typeof(ConfigurationManager).GetField("configSystem", BindingFlags.Static | BindingFlags.NonPublic)?.SetValue(null, Activator.CreateInstance(client, true));
+        }
+
+        [Theory]
+        [InlineData("TravelBookingService", SimulationType.Synthesis, true, "(<= (+ t_flight t_hotel) 1000.0)")]
+        [InlineData("StockMarketIndicesService", SimulationType.Synthesis, true, "(<= (+ t_market t_currency) 800.0)")]
+        [InlineData("ComputerPurchasingService", SimulationType.Synthesis, true, "(<= (+ t_inventory t_payment) 1200.0)")]
+        [InlineData("SynchronousCommunication", SimulationType.Verification, true, "is VALID")]
+        [InlineData("ASynchronousCommunication", SimulationType.Verification, true, "is VALID")]
+        [InlineData("Assignment", SimulationType.Verification, true, "is VALID")]
+        [InlineData("IfElse", SimulationType.Verification, true, "is NOT valid")]
+        [InlineData("While", SimulationType.Verification, false, "is VALID")]
+        [InlineData("Pick_OnMessage", SimulationType.Verification, true, "is VALID")]
+        public void ExampleParsesAndItsFirstAssertionVerifies(string example, SimulationType type, bool abstracted, string expected)
+        {
+            BPELConstant.Option_SimulationType = type;
+            BPELConstant.Option_IsDataAbstracted = abstracted;
+            try
+            {
+                string model = (string)typeof(Examples).GetMethod(example).Invoke(null, null);
+                SpecificationBase spec = new ModuleFacade().ParseSpecification(model, "", "");
+                AssertionBase assertion = spec.AssertionDatabase.Values.First();
+                assertion.SelectedEngineName = assertion.ModelCheckingOptions.AddimissibleBehaviors[0].VerificationEngines[0];
+                assertion.RunVerification();
+                Assert.Contains(expected, assertion.GetResultString());
+            }
+            finally
+            {
+                BPELConstant.Option_SimulationType = BPELConstant.DefaultOption_SimulationType;
+                BPELConstant.Option_IsDataAbstracted = BPELConstant.DefaultOption_IsDataAbstracted;
+            }
+        }
+
+        [Fact]
+        public void OptionsSurviveWriteAndRead()
+        {
+            Settings.FilePath = Path.GetTempFileName();
+            ModuleFacade facade = new ModuleFacade();
+            BPELConstant.Option_SimulationType = SimulationType.Verification;
+            BPELConstant.Option_IsDataAbstracted = false;
+            facade.WriteConfiguration();
+            BPELConstant.Option_SimulationType = SimulationType.Synthesis;
+            BPELConstant.Option_IsDataAbstracted = true;
+            new ModuleFacade().ReadConfiguration();
+            Assert.Equal(SimulationType.Verification, BPELConstant.Option_SimulationType);
+            Assert.False(BPELConstant.Option_IsDataAbstracted);
+            File.WriteAllText(Settings.FilePath, "");
+            facade.ReadConfiguration();
+            Assert.Equal(SimulationType.Synthesis, BPELConstant.Option_SimulationType);
+            Assert.True(BPELConstant.Option_IsDataAbstracted);
+        }
+    }
+}

@@ -206,7 +206,7 @@ namespace PAT.Main
             SuccessorBox.Items.Clear();
             foreach (ConfigurationBase successor in Successors)
             {
-                SuccessorBox.Items.Add(successor.Event + ": " + successor);
+                SuccessorBox.Items.Add(successor.Event + ": " + string.Join(" ", successor.ToString().Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries)));
             }
         }
 

@@ -144,6 +144,7 @@ namespace PAT.Tests.TA
                 new KeyValuePair<string, string>(Model("System = P() ||| R();", Process("P", "", St("A", true), "")), "Unknown process 'R' at line 1, column 18 of the declaration"),
                 new KeyValuePair<string, string>(Model("#assert Q deadlockfree;", ""), "Unknown process 'Q' at line 1, column 9 of the declaration"),
                 new KeyValuePair<string, string>(Model("", Process("P", "$c", St("A", true), Link("A", "A", reset: "c, e"))), "Unknown clock 'e' at line 1, column 4 of the ClockReset of link A -> A of process P"),
+                new KeyValuePair<string, string>(Model("", Process("P", "$c", St("A", true), Link("A", "A", "", "d &gt;= 1"))), "Unknown clock 'd' at line 1, column 1 of the ClockGuard"),
                 new KeyValuePair<string, string>(Model("", Process("P", "", St("A", true), Link("A", "A", "ch!"))), "Unknown channel 'ch' at line 1, column 1 of the Event of link A -> A of process P"),
                 new KeyValuePair<string, string>(Model("", Process("P", "", St("A", true), Link("A", "A", guard: "y &gt; 1"))), "Unknown variable or constant 'y' at line 1, column 1 of the Guard"),
                 new KeyValuePair<string, string>(Model("var x = N;", ""), "Unknown variable or constant 'N' at line 1, column 9 of the declaration"),

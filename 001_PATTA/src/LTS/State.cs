@@ -95,5 +95,23 @@ namespace PAT.TA.LTS
             Name = "[A" + Interlocked.Increment(ref counter) + "]";
             ID = Name;
         }
+
+        /// <summary>
+        /// Takes on what holds for every member: an error if any member is one, and the invariant
+        /// constraints all members share.
+        /// </summary>
+        public void Join()
+        {
+            IsError = false;
+            List<ClockConstraint> shared = null;
+            foreach (State member in concreteStates.Values)
+            {
+                IsError |= member.IsError;
+                List<ClockConstraint> own = new List<ClockConstraint>(member.Invariants ?? new ClockConstraint[0]);
+                shared = shared == null ? own : shared.FindAll(c => own.Exists(d => d.ClockID == c.ClockID && d.Operator == c.Operator && d.IntValue == c.IntValue));
+            }
+
+            Invariants = shared != null && shared.Count > 0 ? shared.ToArray() : null;
+        }
     }
 }

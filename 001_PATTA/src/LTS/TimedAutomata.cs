@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using PAT.Common.Classes.DataStructure;
 using PAT.Common.Classes.Expressions;
 using PAT.Common.Classes.Expressions.ExpressionClass;
@@ -159,10 +160,19 @@ namespace PAT.TA.LTS
         /// It starts from init's variable valuation. A channel end with no partner in the network
         /// stays an open move, so the result can be composed again; an edge keeps the guards,
         /// program and resets of the move it stands for. Each state keeps its configuration and,
-        /// when withProperty, is an error state if a component location is one.
+        /// when withProperty, is an error state if a component location is one. Abstract locations
+        /// first take the error flag and shared invariant of their members.
         /// </summary>
         public TimedAutomaton parallelCompose(bool withProperty, SpecificationBase spec, TAConfiguration init)
         {
+            foreach (TimedAutomaton automaton in ListOfAutomata)
+            {
+                foreach (State state in automaton.Transitions.ConvertAll(t => t.ToState).Concat(new[] { automaton.InitialState }))
+                {
+                    (state as AbstractState)?.Join();
+                }
+            }
+
             SetClocks();
             List<string> inputChannels = new List<string>();
             List<string> outputChannels = new List<string>();

@@ -46,6 +46,7 @@ namespace PAT.TA.LTS
             if (InitialState == null && states.Count > 0)
             {
                 InitialState = states[0];
+                InitialState.IsInitial = true;
             }
 
             stateNumber = states.Count;
@@ -99,9 +100,10 @@ namespace PAT.TA.LTS
         }
 
         /// <summary>
-        /// Replays the events of a trace (its first entry is the start) from the initial state and
-        /// returns the longest run found, one state per entry. A result shorter than the trace
-        /// means the automaton cannot follow it.
+        /// Replays a trace (its first entry is the start) from the initial state over clock zones:
+        /// each step takes an edge with the step's event whose clock guard, the invariants and
+        /// resets leave a non-empty zone. Returns the longest run found, one state per entry. A
+        /// result shorter than the trace means the automaton cannot follow it.
         /// </summary>
         public List<State> getTraceRun(List<Trace> counterexample)
         {
@@ -111,28 +113,29 @@ namespace PAT.TA.LTS
                 return best;
             }
 
-            List<State> run = new List<State>();
-            run.Add(InitialState);
-            ExtendRun(counterexample, run, best, new HashSet<Tuple<int, State>>());
+            TimedAutomata network = new TimedAutomata(new List<TimedAutomaton> { this });
+            TAConfiguration start = counterexample[0].destination.configuration as TAConfiguration;
+            TAConfiguration initial = new TAConfiguration(network, "init", null, start != null ? start.GlobalEnv : new Valuation(), network.GetInitialDBM());
+            if (initial.Delay())
+            {
+                List<TAConfiguration> run = new List<TAConfiguration>();
+                run.Add(initial);
+                ExtendRun(counterexample, run, best, new HashSet<string>());
+            }
+
             return best;
         }
 
-        private void ExtendRun(List<Trace> trace, List<State> run, List<State> best, HashSet<Tuple<int, State>> tried)
+        private void ExtendRun(List<Trace> trace, List<TAConfiguration> run, List<State> best, HashSet<string> tried)
         {
             if (run.Count > best.Count)
             {
                 best.Clear();
-                best.AddRange(run);
+                run.ForEach(c => best.Add(c.CurrentStates[0]));
             }
 
             int i = run.Count;
-            if (i == trace.Count)
-            {
-                return;
-            }
-
-            State current = run[i - 1];
-            if (!tried.Add(Tuple.Create(i, current)))
+            if (i == trace.Count || !tried.Add(i + "@" + run[i - 1].GetID()))
             {
                 return;
             }
@@ -141,23 +144,17 @@ namespace PAT.TA.LTS
             string destination = trace[i].destination.Name;
             // Targets whose abstract state appears in the trace's destination are tried first, so
             // the run follows the abstract run when it can.
-            List<State> targets = new List<State>();
-            foreach (Transition transition in current.OutgoingTransitions)
+            List<TAConfiguration> targets = new List<TAConfiguration>();
+            foreach (TAConfiguration next in run[i - 1].AGARMakeOneMove(new List<string>(), new List<string>()))
             {
-                if (transition.Event.GetID() == evt && !targets.Contains(transition.ToState))
+                if (next.performedTransition.Event.GetID() == evt)
                 {
-                    if (transition.ToState.AbstractState != null && destination.Contains(transition.ToState.AbstractState.Name))
-                    {
-                        targets.Insert(0, transition.ToState);
-                    }
-                    else
-                    {
-                        targets.Add(transition.ToState);
-                    }
+                    State target = next.CurrentStates[0];
+                    targets.Insert(target.AbstractState != null && destination.Contains(target.AbstractState.Name) ? 0 : targets.Count, next);
                 }
             }
 
-            foreach (State target in targets)
+            foreach (TAConfiguration target in targets)
             {
                 run.Add(target);
                 ExtendRun(trace, run, best, tried);

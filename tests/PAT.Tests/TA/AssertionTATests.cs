@@ -24,11 +24,13 @@ namespace PAT.Tests.TA
         }
 
         // #assert System satisfies Prop, where Prop errs on the second a. P sends a `sends` times; with a bound the
-        // first send resets x, the second needs x >= 2 and P waits under x <= bound. Q ticks b, c.
-        static VerificationResultType Check(string engine, int sends, int bound = 0, bool qError = false)
+        // first send resets x, the second needs x >= 2 and P waits under x <= bound. With `guard` P instead does
+        // a (resetting x), t under x >= 2, then a under x <= bound. Q ticks b, c.
+        static AssertionBase Check(string engine, int sends, int bound = 0, bool qError = false, bool guard = false)
         {
-            string states = string.Concat(Enumerable.Range(0, sends + 1).Select(i => St("p" + i, i == 0, i == 1 && bound > 0 ? "x &lt;= " + bound : "")));
-            string links = string.Concat(Enumerable.Range(0, sends).Select(i => Link("p" + i, "p" + (i + 1), "a!", i == 1 && bound > 0 ? "x >= 2" : "", i == 0 && bound > 0 ? "x" : "")));
+            string states = string.Concat(Enumerable.Range(0, sends + 1).Select(i => St("p" + i, i == 0, i == 1 && bound > 0 && !guard ? "x &lt;= " + bound : "")));
+            string links = guard ? Link("p0", "p1", "a!", "", "x") + Link("p1", "p2", "t", "x >= 2") + Link("p2", "p3", "a!", "x &lt;= " + bound)
+                : string.Concat(Enumerable.Range(0, sends).Select(i => Link("p" + i, "p" + (i + 1), "a!", i == 1 && bound > 0 ? "x >= 2" : "", i == 0 && bound > 0 ? "x" : "")));
             string text = "<TA><Declaration>channel a; System = P() ||| Q(); #assert System satisfies Prop;</Declaration><Processes>"
                 + Process("P", bound > 0 ? "$x" : "", states, links)
                 + Process("Q", "", St("q0", true, "", qError) + St("q1"), Link("q0", "q1", "b") + Link("q1", "q0", "c"))
@@ -40,32 +42,49 @@ namespace PAT.Tests.TA
             assertion.Initialize(spec);
             assertion.SelectedEngineName = engine;
             assertion.RunVerification();
-            return assertion.VerificationOutput.VerificationResult;
+            return assertion;
+        }
+
+        static VerificationResultType Verdict(string engine, int sends, int bound = 0, bool qError = false, bool guard = false)
+        {
+            return Check(engine, sends, bound, qError, guard).VerificationOutput.VerificationResult;
         }
 
         [Fact]
-        public void DirectAndAssumeGuaranteeEnginesHonourTheClocks()
+        public void EveryEngineHonoursTheClocksAndFindsComponentErrors()
         {
-            foreach (string engine in new[] { "Direct Verification", "Assume-Guarantee Abstraction-Refinement Verification (split-1)" })
+            foreach (string engine in Check("Direct Verification", 1).ModelCheckingOptions.AddimissibleBehaviors[0].VerificationEngines)
             {
-                Assert.Equal(VerificationResultType.INVALID, Check(engine, 2, 3));
-                Assert.Equal(VerificationResultType.VALID, Check(engine, 2, 1));
+                if (engine.Contains("L*"))
+                {
+                    AssertionBase assertion = Check(engine, 2);
+                    Assert.Equal(VerificationResultType.UNKNOWN, assertion.VerificationOutput.VerificationResult);
+                    Assert.Contains("NEITHER PROVED NOR DISPROVED", assertion.GetResultString());
+                    continue;
+                }
+
+                Assert.Equal(VerificationResultType.INVALID, Verdict(engine, 3, 3, false, true));
+                // split-1 splits an abstract state by event alone, so it cannot rule out a run only the clocks forbid.
+                if (engine != "Compositional Abstraction Refinement (split-1)")
+                {
+                    Assert.Equal(VerificationResultType.VALID, Verdict(engine, 3, 1, false, true));
+                }
+
+                Assert.Equal(VerificationResultType.INVALID, Verdict(engine, 2));
+                Assert.Equal(VerificationResultType.VALID, Verdict(engine, 1));
+                Assert.Equal(VerificationResultType.INVALID, Verdict(engine, 1, 0, true));
             }
         }
 
         [Fact]
-        public void CompositionalAndGeneticEnginesRefuteOnlyARealError()
+        public void EnginesHonourTheInvariants()
         {
-            foreach (string engine in new[] { "Compositional Abstraction Refinement (split-1)", "Genetic Compositional Abstraction Refinement", "Genetic Compositional Abstraction Refinement Multi Core" })
+            // The genetic abstractions drop invariants and split-1 splits by event alone, so they are left out.
+            foreach (string engine in new[] { "Direct Verification", "Assume-Guarantee Abstraction-Refinement Verification (split-1)", "Compositional Abstraction Refinement (split-rest)", "Compositional Abstraction Refinement (split-random)" })
             {
-                Assert.Equal(VerificationResultType.INVALID, Check(engine, 2));
-                Assert.Equal(VerificationResultType.VALID, Check(engine, 1));
+                Assert.Equal(VerificationResultType.INVALID, Verdict(engine, 2, 3));
+                Assert.Equal(VerificationResultType.VALID, Verdict(engine, 2, 1));
             }
-
-            // Timed encodings; and a component's own error state survives the genetic abstraction.
-            Assert.Equal(VerificationResultType.INVALID, Check("Genetic Compositional Abstraction Refinement (dynamic)", 2, 3));
-            Assert.Equal(VerificationResultType.VALID, Check("Genetic Compositional Abstraction Refinement (dynamic)", 1, 3));
-            Assert.Equal(VerificationResultType.INVALID, Check("Genetic Compositional Abstraction Refinement", 1, 0, true));
         }
     }
 }

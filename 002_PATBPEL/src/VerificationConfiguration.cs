@@ -46,6 +46,7 @@ namespace PAT.BPEL
             this.BpelProcess = p;
             this.Event = e;
             this.BPELGlobalEnv = bpelGlobalEnv;
+            this.GlobalEnv = bpelGlobalEnv;
 			this.DisplayName = displayName;
         }
         

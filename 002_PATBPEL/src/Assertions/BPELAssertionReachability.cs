@@ -61,6 +61,7 @@ namespace PAT.BPEL.Assertions
 
 			//3. Initialize Starting State
 			InitialStep = new SynthesizeConfiguration(Process, "init", null, bpelEnv, false, null, new ResponseTimeDelay(),false);
+			((SynthesizeConfiguration)InitialStep).Initialize(new HashSet<string>(), specification);
 
 			//4. Initialize MustAbstract
 			MustAbstract = Process.MustBeAbstracted();

@@ -87,6 +87,26 @@ namespace PAT.BPEL.Environment
         }
 
 
+        /// <summary>
+        /// The assertion variables as int or bool values, so that conditions over them can be
+        /// evaluated; one whose text is neither is left out.
+        /// </summary>
+        public override Valuation GetVariableClone()
+        {
+            Valuation valuation = new Valuation();
+            foreach (KeyValuePair<string, BPELValue> pair in GetGlobalVarDic())
+            {
+                int i;
+                bool b;
+                SimpleTypeValue value = (SimpleTypeValue)pair.Value;
+                if (value.isWeakInt(out i))
+                    valuation.Variables.Add(pair.Key, new IntConstant(i));
+                else if (value.isWeakBoolean(out b))
+                    valuation.Variables.Add(pair.Key, new BoolConstant(b));
+            }
+            return valuation;
+        }
+
         public void AddAssertVariable(string var, string value)
         {
             ScopesVar.AddAssertVariable(var, value);

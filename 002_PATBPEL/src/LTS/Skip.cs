@@ -3,11 +3,13 @@ using System.Xml.Linq;
 using PAT.BPEL.BPELParser.formatter;
 using PAT.BPEL.LTS.@base;
 using PAT.BPEL.Synthesis;
+using PAT.BPEL.Utility;
 
 namespace PAT.BPEL.LTS
 {
     /// <summary>
-    /// A finished activity: it takes no steps, ignores timers, and has a fixed process ID.
+    /// A finished activity: it ignores timers and has a fixed process ID. In verification it takes
+    /// the one step "terminate" to a GoodState; in synthesis it takes none.
     /// It is an Activity so that it can stand in a branch of a Flow or a Scope.
     /// </summary>
     public class Skip : Activity
@@ -28,7 +30,7 @@ namespace PAT.BPEL.LTS
 
         public override List<VerificationConfiguration> MoveOneStep(VerificationConfiguration eStep)
         {
-            return new List<VerificationConfiguration>();
+            return new List<VerificationConfiguration>(1) { new VerificationConfiguration(new GoodState(), BPELConstant.EVENT_TERMINATION, null, eStep.BPELGlobalEnv) };
         }
 
         public override List<SynthesizeConfiguration> MoveOneStep(SynthesizeConfiguration eStep)

@@ -183,6 +183,7 @@ namespace PAT.BPEL.Synthesis
             IsBadState = isBadState;
             Event = e;
             BPELGlobalEnv = bpelGlobalEnv;
+            GlobalEnv = bpelGlobalEnv;
             DisplayName = displayName;
             IsDataOperation = isDataOperation;
             RTConstraint = rtConstraint;

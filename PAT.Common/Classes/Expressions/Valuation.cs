@@ -21,7 +21,7 @@ namespace PAT.Common.Classes.Expressions.ExpressionClass
         public Dictionary<string, int[]> VariableRanges;
 
         /// <summary>A copy whose variables can be changed without changing this valuation.</summary>
-        public Valuation GetVariableClone()
+        public virtual Valuation GetVariableClone()
         {
             Valuation clone = (Valuation)MemberwiseClone();
             clone.Variables = new StringDictionary<ExpressionValue>(Variables);

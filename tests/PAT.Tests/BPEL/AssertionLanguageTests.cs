@@ -1,4 +1,8 @@
+using System.Linq;
+using System.Xml.Linq;
 using PAT.BPEL;
+using PAT.BPEL.Utility;
+using PAT.Common.Classes.ModuleInterface;
 using PAT.Common.Classes.Ultility;
 using Xunit;
 
@@ -20,6 +24,45 @@ namespace PAT.Tests.BPEL
             Assert.Equal("x > 3 && !done", spec.DeclarationDatabase["goal"].ToString());
             Assert.Contains("Process 'A' is not defined", Assert.Throws<ParsingException>(() => Parse("#assert 'A' deadlockfree;")).Message);
             Assert.Contains("'deadlock'", Assert.Throws<ParsingException>(() => Parse("#assert 'A' deadlock;")).Message);
+        }
+
+        /// <summary>
+        /// Every assertion form on the abstract LTS of the Pick_OnMessage example, each with the
+        /// verdict it must give. The pick is an external choice: 'OrderOnly' refuses cancel, 'Shop'
+        /// does not. With data the pick waits for a request, a deadlock.
+        /// </summary>
+        [Theory]
+        [InlineData(false, "'Shop' deadlockfree", "is VALID")]
+        [InlineData(true, "'Shop' deadlockfree", "is NOT valid")]
+        [InlineData(false, "'Shop' nonterminating", "is NOT valid")]
+        [InlineData(false, "'Shop' divergencefree", "is VALID")]
+        [InlineData(false, "'Shop' reaches positive", "is VALID")]
+        [InlineData(false, "'Shop' reaches negative", "is NOT valid")]
+        [InlineData(false, "'Shop' |= <> (onMessage_order || onMessage_cancel)", "is VALID")]
+        [InlineData(false, "'Shop' |= <> onMessage_order", "is NOT valid")]
+        [InlineData(false, "'OrderOnly' refines 'Shop'", "is VALID")]
+        [InlineData(false, "'Shop' refines 'OrderOnly'", "is NOT valid")]
+        [InlineData(false, "'Shop' refines<F> 'Shop'", "is VALID")]
+        [InlineData(false, "'OrderOnly' refines<F> 'Shop'", "is NOT valid")]
+        public void EachAssertionFormGivesItsVerdict(bool data, string assertion, string expected)
+        {
+            BPELConstant.Option_SimulationType = Specification.SimulationType.Verification;
+            BPELConstant.Option_IsDataAbstracted = !data;
+            try
+            {
+                XElement model = XElement.Parse(Examples.Pick_OnMessage());
+                model.Element("Assertion").ReplaceNodes(new XCData("var x = 1;\n#define positive x > 0;\n#define negative x < 0;\n#assert " + assertion + ";"));
+                SpecificationBase spec = new ModuleFacade().ParseSpecification(model.ToString(), "", "");
+                AssertionBase a = spec.AssertionDatabase.Values.Single();
+                a.SelectedEngineName = a.ModelCheckingOptions.AddimissibleBehaviors[0].VerificationEngines[0];
+                a.RunVerification();
+                Assert.Contains(expected, a.GetResultString());
+            }
+            finally
+            {
+                BPELConstant.Option_SimulationType = BPELConstant.DefaultOption_SimulationType;
+                BPELConstant.Option_IsDataAbstracted = BPELConstant.DefaultOption_IsDataAbstracted;
+            }
         }
     }
 }

@@ -95,7 +95,7 @@ namespace PAT.Tests.BPEL
             {
                 new[] { "receive_echo" }, new[] { "τ" }, new[] { "τ", "τ" }, new[] { "invoke_buy" },
                 new[] { "onMessage_stop", "onMessage_more" }, new[] { "τ" }, new[] { "τ", "τ" }, new[] { "τ" },
-                new[] { "reply_echo" }, new string[0]
+                new[] { "reply_echo" }, new[] { "terminate" }, new string[0]
             };
             foreach (string[] events in expected)
             {
@@ -103,7 +103,7 @@ namespace PAT.Tests.BPEL
                 Assert.Equal(events, next.Select(n => n.Event));
                 if (next.Length > 0) c = next[0];
             }
-            Assert.IsType<Skip>(((VerificationConfiguration)c).BpelProcess);
+            Assert.IsType<GoodState>(((VerificationConfiguration)c).BpelProcess);
         }
 
         /// <summary>

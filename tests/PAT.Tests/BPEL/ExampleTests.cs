@@ -56,6 +56,14 @@ namespace PAT.Tests.BPEL
         }
 
         [Fact]
+        public void ResponseTimeLimitMustBeTheStipulatedOne()
+        {
+            string model = Examples.TravelBookingService().Replace("responseTime<= 1000", "responseTime<= 999");
+            Exception e = Assert.ThrowsAny<Exception>(() => new ModuleFacade().ParseSpecification(model, "", ""));
+            Assert.Contains("StipulatedRTDatabase:1000", e.Message);
+        }
+
+        [Fact]
         public void OptionsSurviveWriteAndRead()
         {
             Settings.FilePath = Path.GetTempFileName();

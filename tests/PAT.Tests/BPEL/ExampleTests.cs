@@ -3,6 +3,7 @@ using System.Configuration;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Security;
 using System.Web.Services.Description;
 using PAT.BPEL;
 using PAT.BPEL.Utility;
@@ -55,12 +56,24 @@ namespace PAT.Tests.BPEL
             }
         }
 
+        /// <summary>
+        /// The limit must be the stipulated one (Slow: 50 ms in App.config); one below the process's
+        /// fixed 100 ms wait can't be met.
+        /// </summary>
         [Fact]
-        public void ResponseTimeLimitMustBeTheStipulatedOne()
+        public void ResponseTimeLimitIsTheStipulatedOneAndMayBeUnreachable()
         {
             string model = Examples.TravelBookingService().Replace("responseTime<= 1000", "responseTime<= 999");
             Exception e = Assert.ThrowsAny<Exception>(() => new ModuleFacade().ParseSpecification(model, "", ""));
             Assert.Contains("StipulatedRTDatabase:1000", e.Message);
+
+            string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "BPEL", "Slow.bpel");
+            SpecificationBase spec = new ModuleFacade().ParseSpecification("<BPEL><Files><File Path=\"" + SecurityElement.Escape(path) + "\">"
+                + SecurityElement.Escape(File.ReadAllText(path)) + "</File></Files><Assertion>#assert 'Slow'.r with responseTime&lt;= 50;</Assertion></BPEL>", "", "");
+            AssertionBase assertion = spec.AssertionDatabase.Values.Single();
+            assertion.SelectedEngineName = assertion.ModelCheckingOptions.AddimissibleBehaviors[0].VerificationEngines[0];
+            assertion.RunVerification();
+            Assert.EndsWith(Environment.NewLine + "false", assertion.GetResultString().TrimEnd());
         }
 
         [Fact]

@@ -46,17 +46,29 @@ namespace PAT.Tests.BPEL
         [InlineData(false, "'OrderOnly' refines<F> 'Shop'", "is NOT valid")]
         public void EachAssertionFormGivesItsVerdict(bool data, string assertion, string expected)
         {
+            XElement model = XElement.Parse(Examples.Pick_OnMessage());
+            model.Element("Assertion").ReplaceNodes(new XCData("var x = 1;\n#define positive x > 0;\n#define negative x < 0;\n#assert " + assertion + ";"));
+            Assert.Contains(expected, FirstVerdict(model.ToString(), data));
+        }
+
+        /// <summary>The While example's loop, with its counter no longer counting, diverges.</summary>
+        [Fact]
+        public void ALoopThatMakesNoProgressDiverges()
+        {
+            Assert.Contains("('Counter' divergencefree) is NOT valid", FirstVerdict(Examples.While().Replace("$i + 1", "$i"), true));
+        }
+
+        private static string FirstVerdict(string model, bool data)
+        {
             BPELConstant.Option_SimulationType = Specification.SimulationType.Verification;
             BPELConstant.Option_IsDataAbstracted = !data;
             try
             {
-                XElement model = XElement.Parse(Examples.Pick_OnMessage());
-                model.Element("Assertion").ReplaceNodes(new XCData("var x = 1;\n#define positive x > 0;\n#define negative x < 0;\n#assert " + assertion + ";"));
-                SpecificationBase spec = new ModuleFacade().ParseSpecification(model.ToString(), "", "");
-                AssertionBase a = spec.AssertionDatabase.Values.Single();
+                SpecificationBase spec = new ModuleFacade().ParseSpecification(model, "", "");
+                AssertionBase a = spec.AssertionDatabase.Values.First();
                 a.SelectedEngineName = a.ModelCheckingOptions.AddimissibleBehaviors[0].VerificationEngines[0];
                 a.RunVerification();
-                Assert.Contains(expected, a.GetResultString());
+                return a.GetResultString();
             }
             finally
             {

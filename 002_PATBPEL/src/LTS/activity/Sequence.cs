@@ -46,11 +46,15 @@ namespace PAT.BPEL.LTS.activity
             return new Sequence(rest, act);
         }
 
-        /// <summary>The remaining sequence with its first activity replaced by p.</summary>
+        /// <summary>
+        /// The remaining sequence with its first activity replaced by p; a sequence p is spliced in,
+        /// so that a loop unrolled into a sequence does not nest one level deeper each round.
+        /// </summary>
         private BProcess Next(BProcess p)
         {
             List<Activity> next = new List<Activity>(activities);
-            next[0] = (Activity)p;
+            next.RemoveAt(0);
+            next.InsertRange(0, p is Sequence ? ((Sequence)p).activities : new List<Activity> { (Activity)p });
             return GetSequenceProcess(next, new Activity(this));
         }
 

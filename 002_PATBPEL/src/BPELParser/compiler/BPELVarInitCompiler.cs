@@ -41,15 +41,30 @@ namespace PAT.BPEL.BPELParser.compiler
                     throw new CompilationException(__cmsgs.errCopyFromUndeclaredPartnerRole(plv.getPartnerLink(), plv.getEndpointReference()).setSource(from));
                 return new OAssign.PartnerLinkRef(owner) { partnerLink = plink, isMyEndpointReference = myRole };
             }
-            if (from.isPropertyVal())
+            OAssign.RValue reference = compileReference(from);
+            if (reference != null)
+                return reference;
+            if (from.getAsExpression() != null && from.getAsExpression().getExpression() != null)
+                return new OAssign.Expression(owner) { expression = _context.compileExpr(from.getAsExpression()) };
+            throw new CompilationException(__cmsgs.errUnkownFromSpec().setSource(from));
+        }
+
+        /// <summary>
+        /// A property or variable reference, which is an l-value too (a to-spec compiles it the
+        /// same way); null for any other spec.
+        /// </summary>
+        public OAssign.RValue compileReference(ToFrom spec)
+        {
+            OProcess owner = _context.getOProcess();
+            if (spec.isPropertyVal())
             {
-                PropertyVal pv = from.getAsPropertyVal();
+                PropertyVal pv = spec.getAsPropertyVal();
                 OScope.Variable var = _context.resolveVariable(pv.getVariable());
                 return new OAssign.PropertyRef(owner) { variable = var, propertyAlias = _context.resolvePropertyAlias(var, pv.getProperty()) };
             }
-            if (from.isVariableVal())
+            if (spec.isVariableVal())
             {
-                VariableVal vv = from.getAsVariableVal();
+                VariableVal vv = spec.getAsVariableVal();
                 OScope.Variable var = _context.resolveVariable(vv.getVariable());
                 return new OAssign.VariableRef(owner)
                 {
@@ -59,9 +74,7 @@ namespace PAT.BPEL.BPELParser.compiler
                     location = vv.getLocation() == null ? null : _context.compileExpr(vv.getLocation())
                 };
             }
-            if (from.getAsExpression() != null && from.getAsExpression().getExpression() != null)
-                return new OAssign.Expression(owner) { expression = _context.compileExpr(from.getAsExpression()) };
-            throw new CompilationException(__cmsgs.errUnkownFromSpec().setSource(from));
+            return null;
         }
     }
 }

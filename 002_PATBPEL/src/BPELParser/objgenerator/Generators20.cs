@@ -304,12 +304,12 @@ namespace PAT.BPEL.BPELParser.objgenerator
                 ocopy.keepSrcElementName = scopy.isKeepSrcElementName();
                 ocopy.ignoreMissingFromData = scopy.isIgnoreMissingFromData();
                 ocopy.from = rvalues.compileFrom(scopy.getFrom());
-                ocopy.to = compileTo(scopy.getTo());
+                ocopy.to = compileTo(scopy.getTo(), rvalues);
                 oassign.copy.Add(ocopy);
             }
         }
 
-        private OAssign.LValue compileTo(To to)
+        private OAssign.LValue compileTo(To to, BPELVarInitCompiler references)
         {
             OProcess owner = _context.getOProcess();
             if (to.isPartnerLinkVal())
@@ -319,24 +319,9 @@ namespace PAT.BPEL.BPELParser.objgenerator
                     throw new CompilationException(__cmsgs.errCopyToUndeclaredPartnerRole(plink.getName()).setSource(to));
                 return new OAssign.PartnerLinkRef(owner) { partnerLink = plink };
             }
-            if (to.isPropertyVal())
-            {
-                PropertyVal pv = to.getAsPropertyVal();
-                OScope.Variable var = _context.resolveVariable(pv.getVariable());
-                return new OAssign.PropertyRef(owner) { variable = var, propertyAlias = _context.resolvePropertyAlias(var, pv.getProperty()) };
-            }
-            if (to.isVariableVal())
-            {
-                VariableVal vv = to.getAsVariableVal();
-                OScope.Variable var = _context.resolveVariable(vv.getVariable());
-                return new OAssign.VariableRef(owner)
-                {
-                    variable = var,
-                    part = vv.getPart() == null ? null : _context.resolvePart(var, vv.getPart()),
-                    headerPart = vv.getHeader() == null ? null : _context.resolveHeaderPart(var, vv.getHeader()),
-                    location = vv.getLocation() == null ? null : _context.compileExpr(vv.getLocation())
-                };
-            }
+            OAssign.RValue reference = references.compileReference(to);
+            if (reference != null)
+                return (OAssign.LValue)reference;
             if (to.getAsExpression() != null && to.getAsExpression().getExpression() != null)
                 return new OAssign.LValueExpression(owner) { expression = _context.compileLValueExpr(to.getAsExpression()) };
             throw new CompilationException(__cmsgs.errUnknownToSpec().setSource(to));

@@ -1,8 +1,5 @@
-using System.Linq;
 using System.Xml.Linq;
 using PAT.BPEL;
-using PAT.BPEL.Utility;
-using PAT.Common.Classes.ModuleInterface;
 using PAT.Common.Classes.Ultility;
 using Xunit;
 
@@ -48,33 +45,14 @@ namespace PAT.Tests.BPEL
         {
             XElement model = XElement.Parse(Examples.Pick_OnMessage());
             model.Element("Assertion").ReplaceNodes(new XCData("var x = 1;\n#define positive x > 0;\n#define negative x < 0;\n#assert " + assertion + ";"));
-            Assert.Contains(expected, FirstVerdict(model.ToString(), data));
+            Assert.Contains(expected, ExampleTests.FirstVerdict(model.ToString(), Specification.SimulationType.Verification, !data));
         }
 
         /// <summary>The While example's loop, with its counter no longer counting, diverges.</summary>
         [Fact]
         public void ALoopThatMakesNoProgressDiverges()
         {
-            Assert.Contains("('Counter' divergencefree) is NOT valid", FirstVerdict(Examples.While().Replace("$i + 1", "$i"), true));
-        }
-
-        private static string FirstVerdict(string model, bool data)
-        {
-            BPELConstant.Option_SimulationType = Specification.SimulationType.Verification;
-            BPELConstant.Option_IsDataAbstracted = !data;
-            try
-            {
-                SpecificationBase spec = new ModuleFacade().ParseSpecification(model, "", "");
-                AssertionBase a = spec.AssertionDatabase.Values.First();
-                a.SelectedEngineName = a.ModelCheckingOptions.AddimissibleBehaviors[0].VerificationEngines[0];
-                a.RunVerification();
-                return a.GetResultString();
-            }
-            finally
-            {
-                BPELConstant.Option_SimulationType = BPELConstant.DefaultOption_SimulationType;
-                BPELConstant.Option_IsDataAbstracted = BPELConstant.DefaultOption_IsDataAbstracted;
-            }
+            Assert.Contains("('Counter' divergencefree) is NOT valid", ExampleTests.FirstVerdict(Examples.While().Replace("$i + 1", "$i"), Specification.SimulationType.Verification, false));
         }
     }
 }

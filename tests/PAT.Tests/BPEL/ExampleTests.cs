@@ -38,16 +38,21 @@ namespace PAT.Tests.BPEL
         [InlineData("Pick_OnMessage", SimulationType.Verification, true, "is VALID")]
         public void ExampleParsesAndItsFirstAssertionVerifies(string example, SimulationType type, bool abstracted, string expected)
         {
+            Assert.Contains(expected, FirstVerdict((string)typeof(Examples).GetMethod(example).Invoke(null, null), type, abstracted));
+        }
+
+        /// <summary>The result of the model's first assertion, by its first engine, under the options given.</summary>
+        internal static string FirstVerdict(string model, SimulationType type, bool abstracted)
+        {
             BPELConstant.Option_SimulationType = type;
             BPELConstant.Option_IsDataAbstracted = abstracted;
             try
             {
-                string model = (string)typeof(Examples).GetMethod(example).Invoke(null, null);
                 SpecificationBase spec = new ModuleFacade().ParseSpecification(model, "", "");
                 AssertionBase assertion = spec.AssertionDatabase.Values.First();
                 assertion.SelectedEngineName = assertion.ModelCheckingOptions.AddimissibleBehaviors[0].VerificationEngines[0];
                 assertion.RunVerification();
-                Assert.Contains(expected, assertion.GetResultString());
+                return assertion.GetResultString();
             }
             finally
             {
@@ -68,12 +73,9 @@ namespace PAT.Tests.BPEL
             Assert.Contains("StipulatedRTDatabase:1000", e.Message);
 
             string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "BPEL", "Slow.bpel");
-            SpecificationBase spec = new ModuleFacade().ParseSpecification("<BPEL><Files><File Path=\"" + SecurityElement.Escape(path) + "\">"
-                + SecurityElement.Escape(File.ReadAllText(path)) + "</File></Files><Assertion>#assert 'Slow'.r with responseTime&lt;= 50;</Assertion></BPEL>", "", "");
-            AssertionBase assertion = spec.AssertionDatabase.Values.Single();
-            assertion.SelectedEngineName = assertion.ModelCheckingOptions.AddimissibleBehaviors[0].VerificationEngines[0];
-            assertion.RunVerification();
-            Assert.EndsWith(Environment.NewLine + "false", assertion.GetResultString().TrimEnd());
+            string slow = FirstVerdict("<BPEL><Files><File Path=\"" + SecurityElement.Escape(path) + "\">" + SecurityElement.Escape(File.ReadAllText(path))
+                + "</File></Files><Assertion>#assert 'Slow'.r with responseTime&lt;= 50;</Assertion></BPEL>", SimulationType.Synthesis, true);
+            Assert.EndsWith(Environment.NewLine + "false", slow.TrimEnd());
         }
 
         [Fact]

@@ -300,21 +300,22 @@ namespace PAT.TA.Assertions
             ClockUpperValues.AddRange(automata.ClockUpperValues);
 
 
+            // One determinised start holds every initial location (the τ-closure of the start).
+            List<StateWithActiveClock> tempList1 = new List<StateWithActiveClock>();
             foreach (StateTA stateTA in automata.InitialState)
             {
                 StateWithActiveClock stateWithActiveClock = new StateWithActiveClock(stateTA, initialActiveClocks);
-                List<StateWithActiveClock> tempList1 = new List<StateWithActiveClock>();
                 tempList1.Add(stateWithActiveClock);
-                DeterminedState determinedState = new DeterminedState(tempList1, initialDBM);
-                determinedState.mapping = new Dictionary<string, short>();
-
-                foreach (KeyValuePair<string, short> pair in automata.ClockMapping)
-                {
-                    determinedState.mapping.Add(pair.Value + "-1", pair.Value);
-                }
-                watingList.Push(determinedState);
-                distinctStates.Add(determinedState.GetID());
             }
+            DeterminedState determinedState = new DeterminedState(tempList1, initialDBM);
+            determinedState.mapping = new Dictionary<string, short>();
+
+            foreach (KeyValuePair<string, short> pair in automata.ClockMapping)
+            {
+                determinedState.mapping.Add(pair.Value + "-1", pair.Value);
+            }
+            watingList.Push(determinedState);
+            distinctStates.Add(determinedState.GetID());
 
             // Depth-first search over determinised states, deduplicated by GetID. Only states
             // whose ID is new are pushed.

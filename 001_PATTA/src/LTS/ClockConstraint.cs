@@ -28,5 +28,10 @@ namespace PAT.TA.LTS
         {
             DetID = detID;
         }
+
+        public override string ToString()
+        {
+            return ClockID + " " + Operator + " " + IntValue;
+        }
     }
 }

@@ -78,12 +78,16 @@ namespace PAT.Tests.TA
         {
             string spec = "process S { state s0 init; state s1; trans s0 -> s1 { event a; } trans s1 -> s0 { event b; } }";
             Specification good = Spec(Loop(3) + spec), bad = Spec(Loop(3, "trans p1 -> p0 { event c; }") + spec);
+            // b needs x >= 3 under the invariant x <= 2, so it never happens; the invariant must join the clock-guarded a.
+            Specification ticker = Spec("process T $(x) { state t0 init inv(x <= 2); state t1; trans t0 -> t0 { event a; clockguard x >= 1; reset x; } " +
+                                        "trans t0 -> t1 { event b; clockguard x >= 3; } } process A { state o0 init; trans o0 -> o0 { event a; } }");
             TAAssertionRefinement probe = new TAAssertionRefinement(Net(good, "P"), Net(good, "S"));
             probe.Initialize(good);
             foreach (string engine in probe.ModelCheckingOptions.AddimissibleBehaviors[0].VerificationEngines)
             {
                 Assert.Contains("is VALID", Verify(good, new TAAssertionRefinement(Net(good, "P"), Net(good, "S")), engine));
                 Assert.Contains("<init -> a -> c>", Verify(bad, new TAAssertionRefinement(Net(bad, "P"), Net(bad, "S")), engine));
+                Assert.Contains("is VALID", Verify(ticker, new TAAssertionRefinement(Net(ticker, "T"), Net(ticker, "A")), engine));
             }
 
             foreach (string second in new[] { "x >= 2", "x > 1" })
@@ -92,6 +96,11 @@ namespace PAT.Tests.TA
                                        "trans d0 -> d2 { event a; clockguard " + second + "; } trans d1 -> d0 { event b; reset x; } trans d2 -> d0 { event b; reset x; } }");
                 Assert.Contains(second == "x >= 2" ? "is VALID" : "NOT valid", Verify(d, new TAAssertionDeterminism(Net(d, "D"))));
             }
+
+            // After the initial τ, press leads on to left or to right: the start is one state of both locations.
+            Specification hidden = Spec("process H { state s0 init; state s1; state s2; state s3; trans s0 -> s1; trans s0 -> s2 { event press; } " +
+                                        "trans s1 -> s3 { event press; } trans s2 -> s0 { event left; } trans s3 -> s0 { event right; } }");
+            Assert.Contains("NOT valid", Verify(hidden, new TAAssertionDeterminism(Net(hidden, "H"))));
         }
     }
 }

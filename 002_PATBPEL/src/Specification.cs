@@ -337,7 +337,7 @@ namespace PAT.BPEL
         public override ConfigurationBase SimulationInitialization(string startingProcess1)
         {
             // The name has the form "process.tag" for synthesis; when there is no dot the tag is
-            // null, and getParams then fails its assertion.
+            // null, and there are no response-time parameters to leave out and no reply to mark.
             string[] ss = startingProcess1.Split('.');
             string startingProcess = ss[0];
             string responseTagName = ss.Length > 1 ? ss[1] : null;
@@ -348,10 +348,10 @@ namespace PAT.BPEL
                 initialStep = new SynthesizeConfiguration(processDefinition.Process, "init", null, SpecValuation, false, null, new ResponseTimeDelay(), false);
                 SynthesizeConfiguration sc = initialStep as SynthesizeConfiguration;
                 sc.ResponseTagName_ForInitialStateOnly = responseTagName;
-                sc.RTParams_ForInitialStateOnly = getParams(startingProcess, responseTagName);
+                sc.RTParams_ForInitialStateOnly = responseTagName == null ? null : getParams(startingProcess, responseTagName);
                 sc.Spec_ForInitialStateOnly = this;
                 sc.Initialize(new HashSet<string>(), this);
-                List<Reply> replies = GetBPELResponseTagIDToReply(startingProcess, responseTagName);
+                List<Reply> replies = responseTagName == null ? new List<Reply>() : GetBPELResponseTagIDToReply(startingProcess, responseTagName);
                 foreach (Reply reply in replies)
                 {
                     // Every reply bound to the chosen tag becomes a good state, so reaching it

@@ -90,6 +90,16 @@ namespace PAT.BPEL.LTS
             return retVC;
         }
 
+        public override BProcess SetTimer(byte newTimerID, ClockInfo clocks)
+        {
+            List<BProcess> newProcesses = new List<BProcess>(BPELProcesses.Count);
+            foreach (BProcess p in BPELProcesses)
+            {
+                newProcesses.Add(p.SetTimer(newTimerID, clocks));
+            }
+            return GetBPELProcesses(newProcesses);
+        }
+
         /// <summary>
         /// Finished (skip) components are removed. When none are left, the whole interleave becomes
         /// Skip, and a single remaining process is still wrapped.

@@ -1,5 +1,7 @@
+using System.Linq;
 using System.Xml.Linq;
 using PAT.BPEL;
+using PAT.BPEL.Utility;
 using PAT.Common.Classes.Ultility;
 using Xunit;
 
@@ -46,6 +48,22 @@ namespace PAT.Tests.BPEL
             XElement model = XElement.Parse(Examples.Pick_OnMessage());
             model.Element("Assertion").ReplaceNodes(new XCData("var x = 1;\n#define positive x > 0;\n#define negative x < 0;\n#assert " + assertion + ";"));
             Assert.Contains(expected, ExampleTests.FirstVerdict(model.ToString(), Specification.SimulationType.Verification, !data));
+        }
+
+        /// <summary>
+        /// An interleaving of two processes is verified under Synthesis, and a definition without a
+        /// response tag simulates there, each step moving one of the processes.
+        /// </summary>
+        [Fact]
+        public void AnInterleavingVerifiesAndSimulatesInSynthesis()
+        {
+            XElement model = XElement.Parse(Examples.Pick_OnMessage());
+            model.Element("Assertion").ReplaceNodes(new XCData("Sys = 'Shop' ||| 'OrderOnly';\n#assert Sys divergencefree;"));
+            Assert.Contains("is VALID", ExampleTests.FirstVerdict(model.ToString(), Specification.SimulationType.Synthesis, true));
+            BPELConstant.Option_SimulationType = Specification.SimulationType.Synthesis;
+            BPELConstant.Option_IsDataAbstracted = true;
+            Assert.Equal(new[] { "onMessage_order", "onMessage_cancel", "onMessage_order" },
+                new Specification(model.ToString()).SimulationInitialization("Sys").MakeOneMove().Select(n => n.Event));
         }
 
         /// <summary>The While example's loop, with its counter no longer counting, diverges.</summary>

@@ -103,7 +103,9 @@ namespace PAT.TA.LTS
         /// Replays a trace (its first entry is the start) from the initial state over clock zones:
         /// each step takes an edge with the step's event whose clock guard, the invariants and
         /// resets leave a non-empty zone. Returns the longest run found, one state per entry. A
-        /// result shorter than the trace means the automaton cannot follow it.
+        /// result shorter than the trace means the automaton cannot follow it. Each step of the
+        /// (projected) trace is narrowed to this automaton's own part of the composed move, so a
+        /// counterexample kept for it compares with its transitions.
         /// </summary>
         public List<State> getTraceRun(List<Trace> counterexample)
         {
@@ -111,6 +113,17 @@ namespace PAT.TA.LTS
             if (counterexample.Count == 0)
             {
                 return best;
+            }
+
+            HashSet<string> own = new HashSet<string>(Transitions.ConvertAll(t => t.GetSimpleInfo(true)));
+            for (int i = 1; i < counterexample.Count; i++)
+            {
+                Trace step = counterexample[i];
+                Transition part = step.reasonTrans.oroginalTransitions?.Find(t => own.Contains(t.GetSimpleInfo(true)));
+                if (part != null)
+                {
+                    counterexample[i] = new Trace { source = step.source, destination = step.destination, reasonTrans = part, level = step.level };
+                }
             }
 
             TimedAutomata network = new TimedAutomata(new List<TimedAutomaton> { this });

@@ -116,6 +116,8 @@ namespace PAT.Main
 
         private void ShowModel(string modelText, string moduleName)
         {
+            // Mono's TextBox fails to set the text while a selection is held.
+            Editor.Select(0, 0);
             Editor.Text = Crlf(modelText);
             FilePath = "";
             Text = "PAT";

@@ -40,6 +40,8 @@ namespace PAT.Main
             if (module == null && engine == null && process == null)
             {
                 Application.EnableVisualStyles();
+                // A module's own window runs outside MainForm.Run: its errors are shown, and the program goes on.
+                Application.ThreadException += (s, e) => MessageBox.Show(e.Exception.Message, "PAT", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 MainForm form = new MainForm();
                 if (file != null)
                 {

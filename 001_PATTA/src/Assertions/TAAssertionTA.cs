@@ -77,6 +77,15 @@ namespace PAT.TA.Assertions
 
             thredPool.WaitForAllDone();
                                
+            ETAThread finished = thredPool.FinishedThread;
+            if (finished != null)
+            {
+                errorTrace = finished.errorTrace;
+                compositionIterations = finished.compositionIterations;
+                refinementIterations = finished.refinementIterations;
+                maxStateNumber = finished.maxStateNumber;
+                maxTransitionNumber = finished.maxTransitionNumber;
+            }
         }
 
         /// <summary>

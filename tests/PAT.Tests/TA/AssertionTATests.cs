@@ -81,12 +81,14 @@ namespace PAT.Tests.TA
         /// <summary>
         /// Client (x) sends req, takes ack and sends out; Server (y) acks 2 after req, so outs are at least 3 apart.
         /// Spaced (own clock p) errs on two outs less than k apart. A genetic engine's counterexamples must replay
-        /// on a component's abstraction though the composed steps carry the partners' clocks too.
+        /// on a component's abstraction though the composed steps carry the partners' clocks too. Multi Core takes
+        /// the trace of the thread that finished.
         /// </summary>
         [Fact]
         public async Task GeneticEngineAnswersOnAPropertyWithItsOwnClock()
         {
             foreach (int k in new[] { 2, 4 })
+            foreach (string engine in new[] { "Genetic Compositional Abstraction Refinement", "Genetic Compositional Abstraction Refinement Multi Core" })
             {
                 string text = "<TA><Declaration>channel req; channel ack; channel out; System = Client() ||| Server(2); #assert System satisfies Spaced;</Declaration><Processes>"
                     + Process("Client", "$x", St("c0", true, "x &lt;= 2") + St("c1") + St("c2"), Link("c0", "c1", "req!", "x >= 1", "x") + Link("c1", "c2", "ack?") + Link("c2", "c0", "out!", "", "x"))
@@ -94,17 +96,21 @@ namespace PAT.Tests.TA
                     + "</Processes><Property_Automata>"
                     + Process("Spaced", "$p", St("q0", true) + St("q1") + St("err", false, "", true), Link("q0", "q1", "out?", "", "p") + Link("q1", "err", "out?", "p &lt; " + k) + Link("q1", "q1", "out?", "p >= " + k, "p"))
                     + "</Property_Automata></TA>";
-                Task<VerificationResultType> run = Task.Run(() =>
+                Task<AssertionBase> run = Task.Run(() =>
                 {
                     Specification spec = new Specification(text, "", "");
                     AssertionBase assertion = spec.AssertionDatabase.Values.Single();
                     assertion.Initialize(spec);
-                    assertion.SelectedEngineName = "Genetic Compositional Abstraction Refinement";
+                    assertion.SelectedEngineName = engine;
                     assertion.RunVerification();
-                    return assertion.VerificationOutput.VerificationResult;
+                    return assertion;
                 });
                 Assert.Same(run, await Task.WhenAny(run, Task.Delay(TimeSpan.FromSeconds(30))));
-                Assert.Equal(k == 2 ? VerificationResultType.VALID : VerificationResultType.INVALID, await run);
+                Assert.Equal(k == 2 ? VerificationResultType.VALID : VerificationResultType.INVALID, (await run).VerificationOutput.VerificationResult);
+                if (k == 4)
+                {
+                    Assert.Contains("-- out -->", (await run).GetResultString());
+                }
             }
         }
 

@@ -18,14 +18,14 @@ namespace PAT.TA.Assertions.EvolutionaryAbstraction
 
         public bool CancelRequested;
 
-        private int refinementIterations;
-        private int compositionIterations;
+        public int refinementIterations;
+        public int compositionIterations;
 
         private VerificationOutput VerificationOutput;
 
         public int maxStateNumber, maxTransitionNumber, TotalStateNumber, TotalTransitionNumber;
 
-        private List<Trace> errorTrace;
+        public List<Trace> errorTrace;
 
         public TA.LTS.Specification Spec;
         private TA.LTS.TAConfiguration InitialStep;

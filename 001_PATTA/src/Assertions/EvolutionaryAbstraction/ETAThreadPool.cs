@@ -13,6 +13,9 @@ namespace PAT.TA.Assertions.EvolutionaryAbstraction
         private readonly List<Thread> threads = new List<Thread>();
         private volatile bool jobFinished;
 
+        /// <summary>The thread whose run finished the job, or null.</summary>
+        public ETAThread FinishedThread;
+
         public bool JobFinished
         {
             get { return jobFinished; }
@@ -34,6 +37,7 @@ namespace PAT.TA.Assertions.EvolutionaryAbstraction
         {
             if (!thread.CancelRequested)
             {
+                FinishedThread = FinishedThread ?? thread;
                 jobFinished = true;
                 StopAllThreads();
             }

@@ -39,6 +39,11 @@ namespace PAT.Tests.TA
                 + "</Processes><Property_Automata>"
                 + Process("Prop", "", St("s0", true) + St("s1") + St("err", false, "", true), Link("s0", "s1", "a?") + Link("s1", "err", "a?"))
                 + "</Property_Automata></TA>";
+            return Run(text, engine);
+        }
+
+        static AssertionBase Run(string text, string engine)
+        {
             Specification spec = new Specification(text, "", "");
             AssertionBase assertion = spec.AssertionDatabase.Values.Single();
             assertion.Initialize(spec);
@@ -96,15 +101,7 @@ namespace PAT.Tests.TA
                     + "</Processes><Property_Automata>"
                     + Process("Spaced", "$p", St("q0", true) + St("q1") + St("err", false, "", true), Link("q0", "q1", "out?", "", "p") + Link("q1", "err", "out?", "p &lt; " + k) + Link("q1", "q1", "out?", "p >= " + k, "p"))
                     + "</Property_Automata></TA>";
-                Task<AssertionBase> run = Task.Run(() =>
-                {
-                    Specification spec = new Specification(text, "", "");
-                    AssertionBase assertion = spec.AssertionDatabase.Values.Single();
-                    assertion.Initialize(spec);
-                    assertion.SelectedEngineName = engine;
-                    assertion.RunVerification();
-                    return assertion;
-                });
+                Task<AssertionBase> run = Task.Run(() => Run(text, engine));
                 Assert.Same(run, await Task.WhenAny(run, Task.Delay(TimeSpan.FromSeconds(30))));
                 Assert.Equal(k == 2 ? VerificationResultType.VALID : VerificationResultType.INVALID, (await run).VerificationOutput.VerificationResult);
                 if (k == 4)

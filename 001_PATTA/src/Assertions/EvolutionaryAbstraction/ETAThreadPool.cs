@@ -11,14 +11,17 @@ namespace PAT.TA.Assertions.EvolutionaryAbstraction
     {
         private readonly List<ETAThread> jobs = new List<ETAThread>();
         private readonly List<Thread> threads = new List<Thread>();
-        private volatile bool jobFinished;
+        private volatile ETAThread finishedThread;
 
         /// <summary>The thread whose run finished the job, or null.</summary>
-        public ETAThread FinishedThread;
+        public ETAThread FinishedThread
+        {
+            get { return finishedThread; }
+        }
 
         public bool JobFinished
         {
-            get { return jobFinished; }
+            get { return finishedThread != null; }
         }
 
         public void AddThread(ETAThread thread)
@@ -37,8 +40,7 @@ namespace PAT.TA.Assertions.EvolutionaryAbstraction
         {
             if (!thread.CancelRequested)
             {
-                FinishedThread = FinishedThread ?? thread;
-                jobFinished = true;
+                finishedThread = finishedThread ?? thread;
                 StopAllThreads();
             }
         }

@@ -404,7 +404,7 @@ namespace PAT.TA.Assertions.EvolutionaryAbstraction
                 {
                     s2.IsAccepted=true;
                 }
-                // The error flag was copied into IsAccepted, so no abstraction could reach a component's error.
+                // The error flag carries over, so an abstraction can reach a component's error.
                 if (s1.IsError)
                 {
                     s2.IsError=true;

@@ -112,8 +112,8 @@ namespace PAT.TA.Assertions.EvolutionaryAbstraction
 
                 // Integer division: with a population of 10 and evaluations summing to 95, the
                 // average is 9. If every evaluation is 0, or a population is given whose sum is
-                // below its size, the average is 0 and the divisions below throw.
-                average = sum / PopulationNumber;
+                // below its size, the average is raised to 1 so the divisions below stay defined.
+                average = Math.Max(1, sum / PopulationNumber);
                 System.Diagnostics.Debug.Assert(average > 0);
 
                 int index = 0;

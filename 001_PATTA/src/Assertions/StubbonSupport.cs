@@ -221,6 +221,7 @@ namespace PAT.TA.Assertions
                 // state is restored to the pre-seed snapshots.
                 if (Stubborn.Count == 0)
                 {
+                    queue.Clear();
                     Stubborn = oStubborn;
                     Last = oLast;
                     Visible = oVisible;
@@ -568,6 +569,10 @@ namespace PAT.TA.Assertions
                                     TDep[cid].Add(cid);
                                 }
                                 Rclock[evt].Add(cid);
+                                if (!clockL.ContainsKey(cid))
+                                    clockL[cid] = new HashSet<string>();
+                                if (!clockU.ContainsKey(cid))
+                                    clockU[cid] = new HashSet<string>();
                                 if (!clockR.ContainsKey(cid))
                                     clockR[cid] = new HashSet<string>();
                                 clockR[cid].Add(evt);
@@ -714,6 +719,9 @@ namespace PAT.TA.Assertions
                     Enables["tconstraint" + evt] = new HashSet<string>();
                 // Each timed event is guarded by its own timing constraint signal.
                 Guard[evt].Add("tconstraint" + evt);
+                if (!iGuard.ContainsKey("tconstraint" + evt))
+                    iGuard["tconstraint" + evt] = new HashSet<string>();
+                iGuard["tconstraint" + evt].Add(evt);
 
                 if (Rclock.ContainsKey(evt))
                 {

@@ -156,6 +156,32 @@ namespace PAT.TA.Assertions
             // visible events remain.
             List<int> addedStateIDs = new List<int>();
             Stack<StateTA> pendingStates = new Stack<StateTA>();
+            // Closures are computed for every reachable state before any τ edge is removed below.
+            Dictionary<int, List<StateTA>> tauClosures = new Dictionary<int, List<StateTA>>();
+            Stack<StateTA> closureStack = new Stack<StateTA>();
+            foreach (StateTA initialState in fullAutomata.InitialState)
+            {
+                closureStack.Push(initialState);
+            }
+            while (closureStack.Count > 0)
+            {
+                StateTA closureState = closureStack.Pop();
+                if (tauClosures.ContainsKey(closureState.ID))
+                {
+                    continue;
+                }
+                tauClosures.Add(closureState.ID, closureState.TauReachable());
+                foreach (List<KeyValuePair<Transition, StateTA>> closureEdges in closureState.OutgoingTrans.Values)
+                {
+                    foreach (KeyValuePair<Transition, StateTA> closureEdge in closureEdges)
+                    {
+                        if (!tauClosures.ContainsKey(closureEdge.Value.ID))
+                        {
+                            closureStack.Push(closureEdge.Value);
+                        }
+                    }
+                }
+            }
             foreach (StateTA initialState in fullAutomata.InitialState)
             {
                 List<StateTA> reachable = initialState.TauReachable();
@@ -186,11 +212,12 @@ namespace PAT.TA.Assertions
                     {
                         foreach (KeyValuePair<Transition, StateTA> transition in eventTransitions.Value)
                         {
-                            // The closure is expanded only when the target has not been added yet.
-                            // An edge to an already added state is copied unchanged.
+                            // New states are added from the closure only when the target has not
+                            // been added yet. An edge to an already added state is redirected to
+                            // its closure as well.
                             if (!addedStateIDs.Contains(transition.Value.ID))
                             {
-                                List<StateTA> reachable = transition.Value.TauReachable();
+                                List<StateTA> reachable = tauClosures[transition.Value.ID];
                                 foreach (StateTA target in reachable)
                                 {
                                     if (!addedStateIDs.Contains(target.ID))
@@ -205,8 +232,11 @@ namespace PAT.TA.Assertions
                             }
                             else
                             {
-                                result.AddTransition(state, eventTransitions.Key, transition.Value, transition.Key);
-                                Debug.WriteLine(state + "--" + eventTransitions.Key + "-->" + transition.Value);
+                                foreach (StateTA closureTarget in tauClosures[transition.Value.ID])
+                                {
+                                    result.AddTransition(state, eventTransitions.Key, closureTarget, transition.Key);
+                                    Debug.WriteLine(state + "--" + eventTransitions.Key + "-->" + closureTarget);
+                                }
                             }
                         }
                     }

@@ -1570,16 +1570,20 @@ namespace PAT.TA.Assertions
                     System.Diagnostics.Debug.Assert(target.AbstractState != null);
                     // If the initial abstract state is split and the initial concrete state moves,
                     // the new state takes slot 0 of States and becomes the initial state. The old
-                    // state is appended so it stays in the list.
+                    // state takes the new state's earlier slot or is appended, so it stays in the list.
                     if (target.IsInitial && refineState.IsInitial)
                     {
                         refineState.IsInitial = false;
                         newAbstractState.IsInitial = true;
                         result.InitialState = newAbstractState;
+                        int existing = result.States.IndexOf(newAbstractState);
                         result.States[0] = newAbstractState;
-                        result.States.Add(refineState);
+                        if (existing > 0)
+                            result.States[existing] = refineState;
+                        else
+                            result.States.Add(refineState);
                     }
-                    else
+                    else if (!result.States.Contains(newAbstractState))
                     {
                         result.States.Add(newAbstractState);
                     }

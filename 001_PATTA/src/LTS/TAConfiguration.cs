@@ -610,8 +610,11 @@ namespace PAT.TA.LTS
 
                         if (newDBM.IsEmpty(this.Automata.dbmInfo.dim))
                         {
-                            KeysNoState.Add(eventID);
-                            KeysSum.Add("tconstraint" + eventID);
+                            if (!KeysHasState.Contains(eventID))
+                            {
+                                KeysNoState.Add(eventID);
+                                KeysSum.Add("tconstraint" + eventID);
+                            }
                             continue;
                         }
 

@@ -850,8 +850,17 @@ namespace PAT.TA.LTS
 
                         //add ClearClocks into resetClocks
                         List<Int16> resetClocks = new List<short>();
-                        // This clear set takes ClearClocks plus the output's resets only.
+                        // This clear set takes ClearClocks plus the resets of both sides.
                         resetClocks.AddRange(ClearClocks);
+
+                        if (t.ResetClockIDs != null)
+                        {
+                            foreach (Int16 rID in t.ResetClockIDs)
+                            {
+                                if (!resetClocks.Contains(rID))
+                                    resetClocks.Add(rID);
+                            }
+                        }
 
                         if (transition.ResetClockIDs != null)
                         {

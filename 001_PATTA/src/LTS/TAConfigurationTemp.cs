@@ -1255,10 +1255,10 @@ namespace PAT.TA.LTS
                                 }
                             }
 
-                            // When time is frozen, the dummy clock gets a guard of less than 0.
+                            // When time is frozen, the dummy clock gets a guard of at most 0.
                             if (IsTimeFreezing)
                             {
-                                ClockConstraint constraint = new ClockConstraint(null, dummyClockID, TimerOperationType.LessThan, 0);
+                                ClockConstraint constraint = new ClockConstraint(null, dummyClockID, TimerOperationType.LessThanOrEqualTo, 0);
                                 guards.Add(constraint);
                             }
                         }
@@ -1408,7 +1408,7 @@ namespace PAT.TA.LTS
 
                         if (IsTimeFreezing)
                         {
-                            ClockConstraint constraint = new ClockConstraint(null, dummyClockID, TimerOperationType.LessThan, 0);
+                            ClockConstraint constraint = new ClockConstraint(null, dummyClockID, TimerOperationType.LessThanOrEqualTo, 0);
                             guards.Add(constraint);
                         }
                     }

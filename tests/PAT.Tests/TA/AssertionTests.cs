@@ -81,6 +81,9 @@ namespace PAT.Tests.TA
             // b needs x >= 3 under the invariant x <= 2, so it never happens; the invariant must join the clock-guarded a.
             Specification ticker = Spec("process T $(x) { state t0 init inv(x <= 2); state t1; trans t0 -> t0 { event a; clockguard x >= 1; reset x; } " +
                                         "trans t0 -> t1 { event b; clockguard x >= 3; } } process A { state o0 init; trans o0 -> o0 { event a; } }");
+            // I takes b at once after a, as U must from its urgent u1; U's steps out of u1 stay enabled.
+            Specification urgent = Spec("process I $(x) { state i0 init; state i1 inv(x <= 0); trans i0 -> i1 { event a; reset x; } trans i1 -> i0 { event b; } } " +
+                                        "process U { state u0 init; state u1 urgent; trans u0 -> u1 { event a; } trans u1 -> u0 { event b; } }");
             TAAssertionRefinement probe = new TAAssertionRefinement(Net(good, "P"), Net(good, "S"));
             probe.Initialize(good);
             foreach (string engine in probe.ModelCheckingOptions.AddimissibleBehaviors[0].VerificationEngines)
@@ -88,6 +91,7 @@ namespace PAT.Tests.TA
                 Assert.Contains("is VALID", Verify(good, new TAAssertionRefinement(Net(good, "P"), Net(good, "S")), engine));
                 Assert.Contains("<init -> a -> c>", Verify(bad, new TAAssertionRefinement(Net(bad, "P"), Net(bad, "S")), engine));
                 Assert.Contains("is VALID", Verify(ticker, new TAAssertionRefinement(Net(ticker, "T"), Net(ticker, "A")), engine));
+                Assert.Contains("is VALID", Verify(urgent, new TAAssertionRefinement(Net(urgent, "I"), Net(urgent, "U")), engine));
             }
 
             foreach (string second in new[] { "x >= 2", "x > 1" })

@@ -33,8 +33,7 @@ public class OForEach : PAT.BPEL.BPELObject.@base.OActivity
             + "}";
     }
     /// <summary>
-    /// Cached in LTSProcess. The inner scope is always a new LTS Scope instead of going through
-    /// info.ToLTSProcess.
+    /// Cached in LTSProcess. The inner scope goes through info.ToLTSProcess like the other parts.
     /// </summary>
     public override PAT.BPEL.LTS.@base.BProcess ToLTSFormat(PAT.BPEL.BPELParser.formatter.LTSFormatterInfo info)
     {
@@ -45,7 +44,7 @@ public class OForEach : PAT.BPEL.BPELObject.@base.OActivity
             PAT.BPEL.LTS.expression.Expression LTSstartCounterValue = (PAT.BPEL.LTS.expression.Expression)info.ToLTSProcess(startCounterValue, info);
             PAT.BPEL.LTS.expression.Expression LTSfinalCounterValue = (PAT.BPEL.LTS.expression.Expression)info.ToLTSProcess(finalCounterValue, info);
             PAT.BPEL.LTS.activity.ForEach.CompletionCondition LTScompletionCondition = (PAT.BPEL.LTS.activity.ForEach.CompletionCondition)info.ToLTSProcess(completionCondition, info);
-            PAT.BPEL.LTS.activity.Scope LTSInnerScope = new PAT.BPEL.LTS.activity.Scope(innerScope, info);
+            PAT.BPEL.LTS.activity.Scope LTSInnerScope = (PAT.BPEL.LTS.activity.Scope)info.ToLTSProcess(innerScope, info);
             PAT.BPEL.LTS.activity.ForEach o = new PAT.BPEL.LTS.activity.ForEach(LTScounterVarialble, parallel, LTSstartCounterValue, LTSfinalCounterValue, LTScompletionCondition, LTSInnerScope, new PAT.BPEL.LTS.@base.Activity(this, info));
             LTSProcess = o;
         }

@@ -104,8 +104,6 @@ namespace PAT.BPEL.BPELObject.activity
                 xf.AddAttribute(custom_attribute, msg.responseTimeTag);
             }
 
-            xf.AddContent(GetStandardElements(info));
-
             // A correlations element is only written when at least one list is non-empty, so empty
             // correlation wrappers never appear.
             if (msg.initCorrelations.Count > 0 || msg.matchCorrelations.Count > 0 || msg.joinCorrelations.Count > 0)

@@ -106,9 +106,9 @@ namespace PAT.BPEL.BPELObject.misc
 
                 xfOnAlarm = new XMLFormatter("onAlarm", info.processNamespace);
 
-                // Only the first non-null of for, until and repeatEvery is written; the others are
-                // dropped. If all three are null, xfMatch stays null and the call after this
-                // throws.
+                // At most one of for and until is written (for takes precedence), followed by
+                // repeatEvery when present. If all three are null, xfMatch stays null and the call
+                // after this throws.
                 XMLFormatter xfMatch = null;
                 if (this.forExpr != null)
                 {
@@ -128,6 +128,12 @@ namespace PAT.BPEL.BPELObject.misc
                     xfMatch.AddTextContent(((OXPath10ExpressionBPEL20)this.repeatExpr).xpath);
                 }
                 xfOnAlarm.AddContent(xfMatch.ToXML());
+                if (this.repeatExpr != null && (this.forExpr != null || this.untilExpr != null))
+                {
+                    XMLFormatter xfRepeat = new XMLFormatter("repeatEvery", info.processNamespace);
+                    xfRepeat.AddTextContent(((OXPath10ExpressionBPEL20)this.repeatExpr).xpath);
+                    xfOnAlarm.AddContent(xfRepeat.ToXML());
+                }
 
                 xfOnAlarm.AddContent(activity.ToXML(info));
 

@@ -131,7 +131,7 @@ namespace PAT.BPEL.Environment
                 throw new BPELTypeMismatchedException("");
             }
             SimpleTypeValue stv = (SimpleTypeValue)mv;
-            this.value = new XText(stv.value);
+            this.value = stv.value == null ? null : new XText(stv.value);
         }
 
         public override XNode GetXMLValue()

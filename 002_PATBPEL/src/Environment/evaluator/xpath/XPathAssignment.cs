@@ -162,9 +162,10 @@ namespace PAT.BPEL.Environment.evaluator.xpath
             {
                 XElement pNode = destNode.Parent;
                 XName name = destNode.Name;
+                int index = destNode.ElementsBeforeSelf().Count();
                 replaceNode(fromNode, destNode);
                 if (pNode != null)
-                    pNode.Element(fromNode.Name).Name = name;
+                    pNode.Elements().ElementAt(index).Name = name;
                 else
                     destNode.Name = name;
             }

@@ -154,7 +154,7 @@ namespace PAT.BPEL.Environment.evaluator.xpath
             string _xpath = xpath;
             // Each embedded variable is replaced by its value in single quotes; a value that
             // itself holds a single quote changes the expression.
-            foreach (KeyValuePair<string, string> dic in embedVarMapping)
+            foreach (KeyValuePair<string, string> dic in embedVarMapping.OrderByDescending(d => d.Key.Length))
                 _xpath = _xpath.Replace("$" + dic.Key, "'" + dic.Value + "'");
 
             resultType = expr.ReturnType;

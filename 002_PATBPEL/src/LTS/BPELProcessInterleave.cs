@@ -25,7 +25,7 @@ namespace PAT.BPEL.LTS
 
             //Reason: to generate unique identifier for state representation
             StringBuilder sb = new StringBuilder(50);
-            foreach (BPELProcess p in BPELProcesses)
+            foreach (BProcess p in BPELProcesses)
             {
                 sb.Append(p.ProcessID);
                 sb.Append("$");

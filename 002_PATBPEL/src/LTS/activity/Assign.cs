@@ -80,19 +80,17 @@ namespace PAT.BPEL.LTS.activity
             List<VerificationConfiguration> resultConfigurationList = new List<VerificationConfiguration>();
             if (eStep.ConfigInfo.withWSDL())
             {
-                // Each copy works from eStep's environment, not from the result of the copy before
-                // it, so successive copies do not see one another's writes.
+                // All copies work in order on one clone of eStep's environment, so each copy sees
+                // the writes of the copies before it.
+                BPELValuation tempEnv = eStep.BPELGlobalEnv.GetBPELVariableClone();
                 foreach (Copy c in copy)
                 {
-                    resultConfigurationList.AddRange(c.MoveOneStep(eStep));
-                    // Relabels everything gathered so far on every pass. Entries from earlier
-                    // copies are renamed again, which gives the same label each time.
-                    for (int i = 0; i < resultConfigurationList.Count; i++)
-                    {
-                        VerificationConfiguration r = resultConfigurationList[i];
-                        r.DisplayName = "[assign:"+eStep.ConfigInfo.JoinScopeNamesOrLocalAddr()+"."+name+"]";
-                    }
+                    object srcNode = c.from.Evaluate(tempEnv, eStep.ConfigInfo);
+                    object destNode = c.to.Evaluate(tempEnv, eStep.ConfigInfo);
+                    new XPathAssignment().AssignNode(srcNode, destNode, c.ignoreMissingFromData, c.keepSrcElementName);
                 }
+                resultConfigurationList.Add(new VerificationConfiguration(new Skip(), BPELConstant.TAU,
+                    "[assign:"+eStep.ConfigInfo.JoinScopeNamesOrLocalAddr()+"."+name+"]", tempEnv));
             }
             else
             {

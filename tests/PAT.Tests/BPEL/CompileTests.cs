@@ -93,7 +93,7 @@ namespace PAT.Tests.BPEL
             ConfigurationBase c = spec.SimulationInitialization("'Shop'");
             string[][] expected =
             {
-                new[] { "receive_echo" }, new[] { "τ" }, new[] { "τ", "τ" }, new[] { "invoke_buy" },
+                new[] { "receive_echo" }, new[] { "τ" }, new[] { "τ", "τ" }, new[] { "invoke_buy" }, new[] { "invoke_buy" },
                 new[] { "onMessage_stop", "onMessage_more" }, new[] { "τ" }, new[] { "τ", "τ" }, new[] { "τ" },
                 new[] { "reply_echo" }, new[] { "terminate" }, new string[0]
             };

@@ -411,11 +411,22 @@ namespace PAT.BPEL.LTS.activity
             }
         }
 
+        private Invoke getWaitingInvoke()
+        {
+            return new Invoke(this.partnerLinkName, this.operationName, this.inputVarName, this.outputVarName, this.partnerLink, this.inputVar, this.outputVar,
+                this.operation, this.portType,
+                Status.WaitingForReply, this.initCorrelationsInput, this.initCorrelationsOutput, this.assertCorrelationsInput, this.assertCorrelationsOutput,
+                this.joinCorrelationsInput, this.joinCorrelationsOutput, this.TimerID, new Activity(this));
+        }
+
         public void AddVerificationInvokeList(List<VerificationConfiguration> list, BPELValuation newGlobalEnv, ConfigInfo ci)
         {
             string actionName = getActionName();
 
-            list.Add(new VerificationConfiguration(new Skip(), actionName, null, newGlobalEnv));
+            if (IsSynchronous(ci) && this.InvokeStatus == Status.Ready)
+                list.Add(new VerificationConfiguration(getWaitingInvoke(), actionName, null, newGlobalEnv));
+            else
+                list.Add(new VerificationConfiguration(new Skip(), actionName, null, newGlobalEnv));
         }
 
         public void AddVerificationInvokeReplyList(List<VerificationConfiguration> list, BPELValuation newGlobalEnv, ConfigInfo ci)

@@ -376,7 +376,7 @@ namespace PAT.BPEL.LTS.activity
             public byte TimerID;
 
             public OnAlarm(Activity activity, Expression forExpr, Expression untilExpr)
-                : this(activity, new DurationExpression(Expression.GetExpressionXPath(forExpr), forExpr.expression), 0, untilExpr)
+                : this(activity, forExpr == null ? null : new DurationExpression(Expression.GetExpressionXPath(forExpr), forExpr.expression), 0, untilExpr)
             {
             }
 
@@ -573,7 +573,7 @@ namespace PAT.BPEL.LTS.activity
                 xf.AddAttribute(ExtensionAttributeName, Constraint.ClockToString(msg.TimerID));
             }
 
-            xf.AddContent(GetStandardElements(info));
+            if (isReceive()) xf.AddContent(GetStandardElements(info));
 
             if (msg.initCorrelations.Count > 0 || msg.matchCorrelations.Count > 0 || msg.joinCorrelations.Count > 0)
             {
@@ -605,10 +605,8 @@ namespace PAT.BPEL.LTS.activity
                 XMLFormatter xf = new XMLFormatter("receive", info.processNamespace);
                 xf.AddAttribute(GetStandardAttribute(info));
                 xf.AddAttribute("createInstance", info.convertYesNo(createInstanceFlag));
+                // Standard elements are added inside handleMessage for a receive.
                 handleMessage(xf, onMessages[0], info);
-                // Standard elements are also added inside handleMessage, so a receive gets them
-                // twice.
-                xf.AddContent(GetStandardElements(info));
                 return xf.ToXML();
             }
             else

@@ -134,6 +134,8 @@ namespace PAT.BPEL.LTS.activity
             str.Append(BPELUtility.GetProcessID(implicitScope));
             str.Append("$");
             str.Append(BPELUtility.GetProcessID(atomicScope));
+            str.Append("$");
+            str.Append(BPELUtility.GetProcessID(scopeLocalAddress));
             // With withParentID the current ProcessID, set by the base constructor, is folded in;
             // callers that have just replaced the inner activity pass false so the ID depends only
             // on the scope's own fields.
@@ -246,6 +248,7 @@ namespace PAT.BPEL.LTS.activity
 
                 Scope s = new Scope(this);
                 s.scopeLocalAddress = newAddressPrefix;
+                s.generateID(false);
                 // The inner activity does not move in this step; the τ transition is labelled with
                 // the joined scope names or local address.
                 resultSet.Add(new VerificationConfiguration(s, "τ", "[VarInit for " + eStep.ConfigInfo.JoinScopeNamesOrLocalAddr() + "]", cloneGenv));

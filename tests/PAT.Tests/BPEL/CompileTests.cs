@@ -107,6 +107,25 @@ namespace PAT.Tests.BPEL
         }
 
         /// <summary>
+        /// With data, the copies of an assign apply in turn (i = 0, then i = i + 1), and an if takes the
+        /// first case whose condition holds and nothing beside it; its last case, taken unevaluated,
+        /// keeps the skip beside it, as there is no else (the While example's loop made an if).
+        /// </summary>
+        [Theory]
+        [InlineData("$i = 1", new[] { "[if:$i = 1]" })]
+        [InlineData("$i = 5", new[] { "[if:$i = 2]", "[Else]" })]
+        public void WithDataAnAssignAndAnIfTakeTheData(string condition, string[] expected)
+        {
+            Options(true, Specification.SimulationType.Verification);
+            string model = Examples.While().Replace("<to variable=\"i\"/></copy>\n    </assign>", "<to variable=\"i\"/></copy><copy><from>$i + 1</from><to variable=\"i\"/></copy></assign>")
+                .Replace("<while name=\"loop\" pat:maxNumOfLoop=\"3\">", "<if name=\"check\">")
+                .Replace("$i &lt; 3", condition).Replace("</while>", "<elseif><condition>$i = 2</condition><empty/></elseif></if>");
+            // The variables' initialisation, then the assign init, then the if.
+            ConfigurationBase c = new Specification(model).SimulationInitialization("'Counter'").MakeOneMove().Single().MakeOneMove().Single();
+            Assert.Equal(expected, c.MakeOneMove().Select(n => n.DisplayName));
+        }
+
+        /// <summary>
         /// In synthesis the tagged receive is the initial step and is taken with the step after
         /// it; the reply of that tag is a good state.
         /// </summary>

@@ -139,8 +139,8 @@ namespace PAT.BPEL.LTS.activity
                 }
             }
 
-            //by default, we have another 'else' to 'skip'.
-            if (!(_cases[_cases.Count - 1].expression is ConstantExpression))
+            //by default, we have another 'else' to 'skip'; with WSDL data, only beside the last case.
+            if (!(_cases[_cases.Count - 1].expression is ConstantExpression) && (!eStep.ConfigInfo.withWSDL() || result[0].BpelProcess == _cases[_cases.Count - 1].activity))
             {
                 VerificationConfiguration _case1 = new VerificationConfiguration(new Skip(), "τ", "[Else]", eStep.BPELGlobalEnv);
                 result.Add(_case1);

@@ -26,7 +26,7 @@ namespace PAT.BPEL.LTS.activity
         /// Timer ID 0 means that no clock has been assigned yet.
         /// </summary>
         public Wait(Expression forExpression, Expression untilExpression, Activity act)
-            : this(new DurationExpression(Expression.GetExpressionXPath(forExpression), forExpression.expression), untilExpression,0, act)
+            : this(forExpression == null ? null : new DurationExpression(Expression.GetExpressionXPath(forExpression), forExpression.expression), untilExpression,0, act)
         {
             
         }

@@ -58,33 +58,33 @@ namespace PAT.BPEL.LTS.@base
             // Assertion: Agent对象只要各项的属性相同，生成一个新的ID的结果就是完全相同的
             StringBuilder sb = new StringBuilder(50);
             sb.Append("`03");
-            // HashSet order is not defined, so equal contents added in another order may give
-            // another key.
-            foreach (Link lin in incomingLinks)
+            // HashSet order is not defined, so each group is taken in order of its IDs to give
+            // equal contents one key.
+            foreach (Link lin in incomingLinks.OrderBy(l => BPELUtility.GetProcessID(l).ToString(), StringComparer.Ordinal))
             {
                 sb.Append(BPELUtility.GetProcessID(lin));
                 sb.Append("$");
             }
             sb.Append("$");
-            foreach (Link lin in outgoingLinks)
+            foreach (Link lin in outgoingLinks.OrderBy(l => BPELUtility.GetProcessID(l).ToString(), StringComparer.Ordinal))
             {
                 sb.Append(BPELUtility.GetProcessID(lin));
                 sb.Append("$");
             }
             sb.Append("$");
-            foreach (Variable var in variableRd)
+            foreach (Variable var in variableRd.OrderBy(v => BPELUtility.GetProcessID(v).ToString(), StringComparer.Ordinal))
             {
                 sb.Append(BPELUtility.GetProcessID(var));
                 sb.Append("$");
             }
             sb.Append("$");
-            foreach (Variable var in variableWr)
+            foreach (Variable var in variableWr.OrderBy(v => BPELUtility.GetProcessID(v).ToString(), StringComparer.Ordinal))
             {
                 sb.Append(BPELUtility.GetProcessID(var));
                 sb.Append("$");
             }
             sb.Append("$");
-            foreach (Agent agt in nested)
+            foreach (Agent agt in nested.OrderBy(a => BPELUtility.GetProcessID(a).ToString(), StringComparer.Ordinal))
             {
                 sb.Append(BPELUtility.GetProcessID(agt));
                 sb.Append("$");

@@ -96,8 +96,8 @@ namespace PAT.BPEL.LTS.other
                 XMLFormatter xfAlarm = null;
                 xfAlarm = new XMLFormatter("onAlarm", info.processNamespace);
                 XMLFormatter xfTemp = null;
-                // Only one timing element is written, chosen in the order for, until, repeatEvery.
-                // If more than one expression is set, the later ones are dropped. If all three are
+                // At most one of for and until is written, for taking precedence, followed by
+                // repeatEvery when it is set. If all three are
                 // null, xfTemp stays null and the next AddContent call throws.
                 if (forExpr != null)
                 {
@@ -111,8 +111,9 @@ namespace PAT.BPEL.LTS.other
                     xfTemp = new XMLFormatter("until", info.processNamespace);
                     xfTemp.AddTextContent(((XPathExpressionBPEL20)untilExpr).xpath);
                 }
-                else if (repeatExpr != null)
+                if (repeatExpr != null)
                 {
+                    if (xfTemp != null) xfAlarm.AddContent(xfTemp.ToXML());
                     xfTemp = new XMLFormatter("repeatEvery", info.processNamespace);
                     xfTemp.AddTextContent(((XPathExpressionBPEL20)repeatExpr).xpath);
                 }

@@ -795,7 +795,7 @@ namespace PAT.BPEL.PPL
             for (byte i = 0; i < NbParameters; ++i)
             {
                 string v = ParameterNames[i];
-                result = result.Replace(STRING_VAR_NAME_TMP + i, v);
+                result = Regex.Replace(result, Regex.Escape(STRING_VAR_NAME_TMP + i) + "(?!\\d)", m => v);
             }
             // Without clock variables, only parameter names are substituted.
             if (HasNoClocks()) return result;
@@ -804,7 +804,7 @@ namespace PAT.BPEL.PPL
             foreach (byte c in ClockList)
             {
                 ID = ClockIdForConstraint(c);
-                result = result.Replace(STRING_VAR_NAME_TMP + ID, ClockToString(c));
+                result = Regex.Replace(result, Regex.Escape(STRING_VAR_NAME_TMP + ID) + "(?!\\d)", m => ClockToString(c));
             }
             return result;
         }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using PAT.BPEL;
 using PAT.BPEL.PPL;
 using Xunit;
@@ -33,6 +34,12 @@ namespace PAT.Tests.BPEL
             List<byte> clocks = new List<byte> { x };
             Assert.Equal(late.GetID(clocks), again.GetID(clocks));
             Assert.NotEqual(c.GetID(clocks), late.GetID(clocks));
+
+            // The eleventh parameter, k, is variable 10 and prints under its own name.
+            Constraint.InitParameters(new HashSet<string>("abcdefghijk".Select(n => n.ToString())), null);
+            Constraint many = Constraint.NewConstraints();
+            many.AddParConstInequality("k", TimerOperationType.LessThan, 3);
+            Assert.Equal("k < 3", many.ToString().Trim());
         }
     }
 }

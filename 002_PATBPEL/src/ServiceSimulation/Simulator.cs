@@ -267,8 +267,8 @@ namespace PAT.BPEL.ServiceSimulation
 
 
         /// <summary>
-        /// Only CancelRunningException is caught here. Any other exception from Simulate leaves
-        /// this method, so neither completion nor failure is signalled and waiters keep polling.
+        /// A CancelRunningException acknowledges the cancel. Any other exception from Simulate is
+        /// reported as a failure, so waiters stop polling.
         /// </summary>
         public void InternalStart()
         {
@@ -287,6 +287,10 @@ namespace PAT.BPEL.ServiceSimulation
             catch (CancelRunningException)
             {
                 AcknowledgeCancel();
+            }
+            catch (Exception e)
+            {
+                FailOperation(e);
             }
 
             form.SetButton(false);

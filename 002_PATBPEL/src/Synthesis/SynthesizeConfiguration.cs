@@ -92,7 +92,7 @@ namespace PAT.BPEL.Synthesis
         /// <summary>
         /// Rebuilds the and/or structure from each successor's marker stack. Successors with no
         /// markers are returned directly. For the rest, the newest marker becomes the returned
-        /// node, older markers become its children, and the successor hangs under the oldest
+        /// node, each older marker becomes a child of the next newer one, and the successor hangs under the oldest
         /// marker.
         /// </summary>
         public List<SynthesizeConfiguration> HandleReturnListForAO(List<SynthesizeConfiguration> list)
@@ -117,9 +117,9 @@ namespace PAT.BPEL.Synthesis
                 for (int i = 1; i < stack.Count; i++)
                 {
                     SynthesizeConfiguration childConfig = GetAOConfig(stack[i], AODic);
-                    // The parent is always the newest marker (index 0), so the markers are linked
-                    // in a flat way rather than as a chain.
-                    SynthesizeConfiguration parentConfig = GetAOConfig(stack[0], AODic);
+                    // The parent is the next newer marker (index i - 1), so the markers are linked
+                    // as a chain from newest to oldest.
+                    SynthesizeConfiguration parentConfig = GetAOConfig(stack[i - 1], AODic);
 
                     parentConfig.AOConfigList.Add(childConfig);
                 }

@@ -26,13 +26,13 @@ namespace PAT.BPEL
         public ConfigInfo ConfigInfo;
         string ConfigID = null;
         /// <summary>
-        /// Equality compares only IDs, and the argument is cast to SynthesizeConfiguration, so any
-        /// other type, including another VerificationConfiguration, becomes null and throws on
+        /// Equality compares only IDs, and the argument is cast to VerificationConfiguration, so any
+        /// other type becomes null and throws on
         /// GetID.
         /// </summary>
         public override bool Equals(object obj)
         {
-            return this.GetID() == (obj as SynthesizeConfiguration).GetID();
+            return this.GetID() == (obj as VerificationConfiguration).GetID();
         }
         /// <summary>
         /// Kept consistent with Equals by hashing the same ID string.

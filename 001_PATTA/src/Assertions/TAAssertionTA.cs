@@ -641,7 +641,6 @@ namespace PAT.TA.Assertions
                 }
 
                 counterexampleList.Add(result.Value);
-                string str1 = counterexampleString(result.Value);
 
                 List<Trace> projectTrace = result.Value;
                 bool refined = false;
@@ -1034,8 +1033,6 @@ namespace PAT.TA.Assertions
                 {
                     List<Trace> projectTrace = projectCounterexample(result.Value, M1List[i]);
                     List<State> counterPath = M1List[i].getTraceRun(projectTrace);
-                    string str1 = counterexampleString(result.Value);
-                    string projStr = counterexampleString(projectTrace);
 
                     // A concrete run shorter than the projected trace means the automaton cannot
                     // follow the counterexample, so its abstraction is too coarse.
@@ -1127,8 +1124,6 @@ namespace PAT.TA.Assertions
                 {
                     List<Trace> projectTrace = projectCounterexample(result.Value, M1List[i]);
                     List<State> counterPath = M1List[i].getTraceRun(projectTrace);
-                    string str1 = counterexampleString(result.Value);
-                    string projStr = counterexampleString(projectTrace);
 
                     // Refinement needs a concrete run that stops early. A full replay counts as a
                     // concrete match for this automaton.
@@ -1306,8 +1301,6 @@ namespace PAT.TA.Assertions
             {
                 abstractRun.Add(abstractRuns[i].destination);
             }
-
-            string counters = counterexampleString(counterexample);
 
             int recordPoint = 0;
 
@@ -1504,8 +1497,6 @@ namespace PAT.TA.Assertions
             // long as concreteStateRun, because the backward scan indexes both lists at the same
             // position.
             List<State> abstractRun = abstraction.getTraceRun(counterexample, isRecursive);
-
-            string counters = counterexampleString(counterexample);
 
             int recordPoint = 0;
                         

@@ -82,9 +82,9 @@ namespace PAT.BPEL.Utility
         public static void ExtractRLTC(LogicExpression rLTC, int runtimeValue,out LogicExpression ProcessedRLTCLogicExpression)
         {
             // Extract "r = runtimeValue"
-            var expr1 = Constraint.NewConstraints();
-            expr1.AddInequality("r" ,TimerOperationType.Equals,runtimeValue);
-            ProcessedRLTCLogicExpression = new AndExpression(rLTC, new ConstraintExpression(expr1));
+            var runtimeConstraint = Constraint.NewConstraints();
+            runtimeConstraint.AddInequality("r" ,TimerOperationType.Equals,runtimeValue);
+            ProcessedRLTCLogicExpression = new AndExpression(rLTC, new ConstraintExpression(runtimeConstraint));
         }
 
         public static bool IsBadState(SynthesizeConfiguration currConfig, Activity currAct)

@@ -636,9 +636,8 @@ namespace PAT.TA.LTS
                         List<short> resets = new List<short>();
                         if (trans.ResetClockIDs != null)
                         {
-                            foreach (short temp in trans.ResetClockIDs)
+                            foreach (short clockID in trans.ResetClockIDs)
                             {
-                                var clockID = (short)temp;
                                 // A clock listed twice in ResetClockIDs is reset only once.
                                 if (!resets.Contains(clockID))
                                 {
@@ -758,9 +757,8 @@ namespace PAT.TA.LTS
                     List<short> resets = new List<short> ();
                     if (transition.ResetClockIDs != null)
                     {
-                        foreach (short temp in transition.ResetClockIDs)
+                        foreach (short clockID in transition.ResetClockIDs)
                         {
-                            var clockID = (short)temp;
                             if(!resets.Contains(clockID)){
                                 resets.Add(clockID);
                             }
@@ -769,9 +767,8 @@ namespace PAT.TA.LTS
 
                     if (trans.ResetClockIDs != null)
                     {
-                        foreach (short temp in trans.ResetClockIDs)
+                        foreach (short clockID in trans.ResetClockIDs)
                         {
-                            var clockID = (short)temp;
                             if (!resets.Contains(clockID))
                             {
                                 resets.Add(clockID);
@@ -1056,9 +1053,8 @@ namespace PAT.TA.LTS
                     List<short> resets = new List<short>();
                     if (transition.ResetClockIDs != null)
                     {
-                        foreach (short temp in transition.ResetClockIDs)
+                        foreach (short clockID in transition.ResetClockIDs)
                         {
-                            var clockID = (short)temp;
                             if (!resets.Contains(clockID))
                             {
                                 resets.Add(clockID);
@@ -1068,9 +1064,8 @@ namespace PAT.TA.LTS
 
                     if (trans.ResetClockIDs != null)
                     {
-                        foreach (short temp in trans.ResetClockIDs)
+                        foreach (short clockID in trans.ResetClockIDs)
                         {
-                            var clockID = (short)temp;
                             if (!resets.Contains(clockID))
                             {
                                 resets.Add(clockID);
@@ -1269,9 +1264,8 @@ namespace PAT.TA.LTS
                         List<short> resets = new List<short>();
                         if (trans.ResetClockIDs != null)
                         {
-                            foreach (short temp in trans.ResetClockIDs)
+                            foreach (short clockID in trans.ResetClockIDs)
                             {
-                                var clockID = (short)temp;
                                 if (!resets.Contains(clockID))
                                 {
                                     resets.Add(clockID);
@@ -1419,9 +1413,8 @@ namespace PAT.TA.LTS
                     List<short> resets = new List<short>();
                     if (transition.ResetClockIDs != null)
                     {
-                        foreach (short temp in transition.ResetClockIDs)
+                        foreach (short clockID in transition.ResetClockIDs)
                         {
-                            var clockID = (short)temp;
                             if (!resets.Contains(clockID))
                             {
                                 resets.Add(clockID);
@@ -1431,9 +1424,8 @@ namespace PAT.TA.LTS
 
                     if (trans.ResetClockIDs != null)
                     {
-                        foreach (short temp in trans.ResetClockIDs)
+                        foreach (short clockID in trans.ResetClockIDs)
                         {
-                            var clockID = (short)temp;
                             if (!resets.Contains(clockID))
                             {
                                 resets.Add(clockID);

@@ -184,7 +184,7 @@ namespace PAT.TA.Assertions
             }
             foreach (StateTA initialState in fullAutomata.InitialState)
             {
-                List<StateTA> reachable = initialState.TauReachable();
+                List<StateTA> reachable = tauClosures[initialState.ID];
                 foreach (StateTA state in reachable)
                 {
                     if (!addedStateIDs.Contains(state.ID))
@@ -212,31 +212,18 @@ namespace PAT.TA.Assertions
                     {
                         foreach (KeyValuePair<Transition, StateTA> transition in eventTransitions.Value)
                         {
-                            // New states are added from the closure only when the target has not
-                            // been added yet. An edge to an already added state is redirected to
-                            // its closure as well.
-                            if (!addedStateIDs.Contains(transition.Value.ID))
+                            // Each visible edge goes to every state of its target's closure; a
+                            // closure state not added yet is added and explored.
+                            foreach (StateTA target in tauClosures[transition.Value.ID])
                             {
-                                List<StateTA> reachable = tauClosures[transition.Value.ID];
-                                foreach (StateTA target in reachable)
+                                if (!addedStateIDs.Contains(target.ID))
                                 {
-                                    if (!addedStateIDs.Contains(target.ID))
-                                    {
-                                        result.AddState(target);
-                                        addedStateIDs.Add(target.ID);
-                                        pendingStates.Push(target);
-                                    }
-                                    result.AddTransition(state, eventTransitions.Key, target, transition.Key);
-                                    Debug.WriteLine(state + "--" + eventTransitions.Key + "-->" + target);
+                                    result.AddState(target);
+                                    addedStateIDs.Add(target.ID);
+                                    pendingStates.Push(target);
                                 }
-                            }
-                            else
-                            {
-                                foreach (StateTA closureTarget in tauClosures[transition.Value.ID])
-                                {
-                                    result.AddTransition(state, eventTransitions.Key, closureTarget, transition.Key);
-                                    Debug.WriteLine(state + "--" + eventTransitions.Key + "-->" + closureTarget);
-                                }
+                                result.AddTransition(state, eventTransitions.Key, target, transition.Key);
+                                Debug.WriteLine(state + "--" + eventTransitions.Key + "-->" + target);
                             }
                         }
                     }

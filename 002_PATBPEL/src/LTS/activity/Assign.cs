@@ -80,17 +80,16 @@ namespace PAT.BPEL.LTS.activity
             List<VerificationConfiguration> resultConfigurationList = new List<VerificationConfiguration>();
             if (eStep.ConfigInfo.withWSDL())
             {
-                // All copies work in order on one clone of eStep's environment, so each copy sees
-                // the writes of the copies before it.
-                BPELValuation tempEnv = eStep.BPELGlobalEnv.GetBPELVariableClone();
+                // Each copy steps from the environment the copy before it left, so it sees the
+                // writes of the copies before it.
+                VerificationConfiguration step = new VerificationConfiguration(new Skip(), BPELConstant.TAU, null, eStep.BPELGlobalEnv) { ConfigInfo = eStep.ConfigInfo };
                 foreach (Copy c in copy)
                 {
-                    object srcNode = c.from.Evaluate(tempEnv, eStep.ConfigInfo);
-                    object destNode = c.to.Evaluate(tempEnv, eStep.ConfigInfo);
-                    new XPathAssignment().AssignNode(srcNode, destNode, c.ignoreMissingFromData, c.keepSrcElementName);
+                    step = c.MoveOneStep(step)[0];
+                    step.ConfigInfo = eStep.ConfigInfo;
                 }
-                resultConfigurationList.Add(new VerificationConfiguration(new Skip(), BPELConstant.TAU,
-                    "[assign:"+eStep.ConfigInfo.JoinScopeNamesOrLocalAddr()+"."+name+"]", tempEnv));
+                step.DisplayName = "[assign:"+eStep.ConfigInfo.JoinScopeNamesOrLocalAddr()+"."+name+"]";
+                resultConfigurationList.Add(step);
             }
             else
             {

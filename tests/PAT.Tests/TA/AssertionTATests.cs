@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using PAT.Common.Classes.ModuleInterface;
+using PAT.TA.Assertions.EvolutionaryAbstraction;
 using PAT.TA.LTS;
 using Xunit;
 
@@ -109,6 +110,31 @@ namespace PAT.Tests.TA
                     Assert.Contains("-- out -->", (await run).GetResultString());
                 }
             }
+        }
+
+        /// <summary>
+        /// L has 2 states and 2 events, so its genome is 4 target rows of 2 bits. Crossover option 1 takes
+        /// the rows in turn from each parent; an odd population pairs its last with its first; a mutant
+        /// gets its model rebuilt from the new bits.
+        /// </summary>
+        [Fact]
+        public void GeneticSearchAlternatesRowsAndRebuildsAMutant()
+        {
+            Specification spec = new Specification("<TA><Declaration>process L { state l0 init; state l1; trans l0 -> l1 { event a; } trans l1 -> l0 { event b; } }</Declaration></TA>", "", "");
+            TimedAutomaton reference = ((TAConfiguration)spec.SimulationInitialization("L")).Automata.ListOfAutomata[0];
+            TAChromosomeEncoding full = new TAChromosomeEncoding(reference), empty = new TAChromosomeEncoding(reference);
+            full.Chromosome.SetAll(true);
+            TAChromosomeEncoding son = (TAChromosomeEncoding)full.CrossOver(empty, 1)[0];
+            Assert.Equal(new[] { true, true, false, false, true, true, false, false }, son.Chromosome.Cast<bool>());
+
+            ChromosomeEncoding[] three = { full, empty, son };
+            Assert.DoesNotContain(null, new EvolutionEngine(1, three, three, full).CrossOver(three, 1));
+
+            TAChromosomeEncoding exact = new TAChromosomeEncoding(reference, reference);
+            TimedAutomaton model = exact.GetModel();
+            // 8 bits make one mutation step, a change to this only candidate.
+            exact.Mutate(new ChromosomeEncoding[] { exact }, 1);
+            Assert.NotSame(model, exact.GetModel());
         }
 
         [Fact]

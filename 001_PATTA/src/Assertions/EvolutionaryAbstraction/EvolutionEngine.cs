@@ -249,17 +249,17 @@ namespace PAT.TA.Assertions.EvolutionaryAbstraction
         {
             ChromosomeEncoding[] nextGeneration = new ChromosomeEncoding[PopulationNumber];
 
-            // Pairs neighbours (0,1), (2,3) and so on; an odd PopulationNumber makes the last pair
-            // read past the end of the array.
+            // Pairs neighbours (0,1), (2,3) and so on; with an odd PopulationNumber the last one
+            // pairs with the first and keeps only its first child.
             for (int i = 0; i < PopulationNumber; i = i + 2)
             {
                 ChromosomeEncoding encoding1 = generation[i];
-                ChromosomeEncoding encoding2 = generation[i + 1];
+                ChromosomeEncoding encoding2 = generation[(i + 1) % PopulationNumber];
 
                 List<ChromosomeEncoding> nextEncodes = encoding1.CrossOver(encoding2, option);
 
                 nextGeneration[i] = nextEncodes[0];
-                nextGeneration[i + 1] = nextEncodes[1];
+                if (i + 1 < PopulationNumber) nextGeneration[i + 1] = nextEncodes[1];
             }
 
             return nextGeneration;

@@ -179,8 +179,7 @@ namespace PAT.TA.Assertions.EvolutionaryAbstraction
             //Store the evaluation result, and avoid the cost of reevaluation
             if (Evaluation != -1)
             {
-                // The cache is never cleared here, so changing Chromosome after evaluation does
-                // not change the score.
+                // Mutate clears the cache when it changes Chromosome; Clean does not.
                 return Evaluation;
             }
             //Reference containment check
@@ -248,7 +247,7 @@ namespace PAT.TA.Assertions.EvolutionaryAbstraction
                 // row of one (from, event) pair.
                 for (i = 0; i < GeneBits; i = i + NumberOfStates)
                 {
-                    if (i % 2 == 0)
+                    if ((i / NumberOfStates) % 2 == 0)
                     {
                         for (int j = 0; j < NumberOfStates; j++)
                         {
@@ -362,6 +361,9 @@ namespace PAT.TA.Assertions.EvolutionaryAbstraction
                             }
                         }
                     }
+                    // The bits changed, so the cached score and model no longer hold.
+                    code.Evaluation = -1;
+                    code.ComponentModel = null;
                 }
                 else
                 {
@@ -384,7 +386,7 @@ namespace PAT.TA.Assertions.EvolutionaryAbstraction
         /// </summary>
         public TimedAutomaton GetModel()
         {
-            // Returns the cached model; Clean or later bit changes do not rebuild it.
+            // Returns the cached model; Mutate clears it, Clean does not.
             if (this.ComponentModel != null)
             {
                 return this.ComponentModel;

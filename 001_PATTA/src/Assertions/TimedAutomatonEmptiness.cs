@@ -181,13 +181,12 @@ namespace PAT.TA.Assertions
 			    Todo.Push(sccInfo.s);
 			    TodoInString.Add(idOfS);
                 while(Todo.Peek()!=null){
-				    GZGConfiguration t = Todo.Peek();
+				    GZGConfiguration t = Todo.Pop();
                     string idOfT = t.GetID();
 				    StateInfo si3 = stateInfos.GetContainsKey(idOfT);
 				    if(si3.explore){
                         CheckSCC(t, new HashSet<short>(), new HashSet<short>(), new HashSet<short>(blk.Union(sccInfo.upperBounds.Except(sccInfo.resets))));
 				    }
-				    Todo.Pop();
 				    TodoInString.Remove(idOfT);
 			    }
 			    Todo.Pop();

@@ -59,6 +59,14 @@ namespace PAT.Tests.BPEL
             Assert.Equal(new[] { "msg", "n" }, oproc.procesScope.variables.Keys.OrderBy(k => k));
             OSequence main = (OSequence)oproc.procesScope.activity;
             Assert.Equal(new[] { "start", "count", "answer" }, main.sequence.Select(a => a.name));
+
+            // A sequence that is the source of a link writes its sources before its activities.
+            XElement flow = XElement.Parse(File.ReadAllText(path).Replace("<sequence name=\"main\">", "<flow name=\"all\"><links><link name=\"done\"/></links><sequence name=\"main\"><sources><source linkName=\"done\"/></sources>")
+                .Replace("</sequence>", "</sequence><empty name=\"after\"><targets><target linkName=\"done\"/></targets></empty></flow>"), LoadOptions.SetLineInfo);
+            XElement written = new BPELCompilerDriver().Compile(flow, new Uri(path), spec).ToXML(new XMLFormatterInfo(true));
+            Assert.Equal("sources", written.Descendants().First(e => e.Name.LocalName == "sequence").Elements().First().Name.LocalName);
+            // The program's compile checks that the LTS form writes the same.
+            new Specification("<Model><Files><File Path=\"" + SecurityElement.Escape(path) + "\">" + SecurityElement.Escape(flow.ToString()) + "</File></Files><Assertion></Assertion></Model>");
         }
 
         [Fact]

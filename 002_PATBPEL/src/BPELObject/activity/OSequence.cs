@@ -42,13 +42,12 @@ namespace PAT.BPEL.BPELObject.activity
         {
             XMLFormatter xf = new XMLFormatter("sequence", info.processNamespace);
             xf.AddAttribute(GetStandardAttribute(info));
+            // The standard elements come before the child activities, as BPEL requires.
+            xf.AddContent(GetStandardElements(info));
             foreach (OActivity act in sequence)
             {
                 xf.AddContent(act.ToXML(info));
             }
-            // The standard elements are added after the child activities, so they come last in the
-            // output.
-            xf.AddContent(GetStandardElements(info));
 
             return xf.ToXML();
         }

@@ -107,11 +107,11 @@ namespace PAT.BPEL.LTS.activity
         {
             XMLFormatter xf = new XMLFormatter("sequence", info.processNamespace);
             xf.AddAttribute(GetStandardAttribute(info));
+            xf.AddContent(GetStandardElements(info));
             foreach (Activity a in activities)
             {
                 xf.AddContent(a.ToXML(info));
             }
-            xf.AddContent(GetStandardElements(info));
             return xf.ToXML();
         }
     }

@@ -134,6 +134,30 @@ namespace PAT.Tests.BPEL
         }
 
         /// <summary>
+        /// With data, a copy from a selection of no node is skipped under ignoreMissingFromData, and is a
+        /// selection failure without it.
+        /// </summary>
+        [Fact]
+        public void WithDataACopyFromAnEmptySelectionIsSkippedOrFails()
+        {
+            Options(true, Specification.SimulationType.Verification);
+            foreach (bool ignore in new[] { true, false })
+            {
+                string model = Examples.While().Replace("<to variable=\"i\"/></copy>\n    </assign>",
+                    "<to variable=\"i\"/></copy><copy" + (ignore ? " ignoreMissingFromData=\"yes\"" : "") + "><from>/none</from><to variable=\"i\"/></copy></assign>");
+                ConfigurationBase c = new Specification(model).SimulationInitialization("'Counter'").MakeOneMove().Single();
+                if (ignore)
+                {
+                    Assert.Single(c.MakeOneMove());
+                }
+                else
+                {
+                    Assert.Throws<BPELSelectionException>(() => c.MakeOneMove().ToArray());
+                }
+            }
+        }
+
+        /// <summary>
         /// In synthesis the tagged receive is the initial step and is taken with the step after
         /// it; the reply of that tag is a good state.
         /// </summary>

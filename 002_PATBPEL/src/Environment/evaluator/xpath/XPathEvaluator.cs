@@ -71,8 +71,8 @@ namespace PAT.BPEL.Environment.evaluator.xpath
             object result = EvaluateGeneralXPath(XPath, bpelValuation, nsMapping, ci, out resultType);
 
             // Results that are not nodes, such as numbers, strings and booleans, become text nodes
-            // with their string form.
-            if (!(result is XObject))
+            // with their string form. An empty selection stays null for the copy to report.
+            if (result != null && !(result is XObject))
             {
                 //varaible asssignment has been normalized, so string in result is treated as text
                 result = new XText(result.ToString());

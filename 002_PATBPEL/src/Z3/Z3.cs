@@ -34,14 +34,14 @@ namespace PAT.BPEL.Z3
             goal.Assert(new BoolExpr[] { formula });
             ApplyResult applyResult = tactic.Apply(goal, null);
             Status status = Status.UNKNOWN;
-            // The final status comes from the last subgoal that is decided. Undecided subgoals
-            // leave it unchanged.
+            // One subgoal decided satisfiable makes the whole satisfiable; otherwise the status
+            // comes from the last subgoal that is decided. Undecided subgoals leave it unchanged.
             foreach (Goal subgoal in applyResult.Subgoals)
             {
                 if (subgoal.IsDecidedSat)
                 {
                     status = Status.SATISFIABLE;
-                    continue;
+                    break;
                 }
                 if (subgoal.IsDecidedUnsat)
                 {
@@ -92,7 +92,7 @@ namespace PAT.BPEL.Z3
                 if (subgoal.IsDecidedSat)
                 {
                     status = Status.SATISFIABLE;
-                    continue;
+                    break;
                 }
                 if (subgoal.IsDecidedUnsat)
                 {
